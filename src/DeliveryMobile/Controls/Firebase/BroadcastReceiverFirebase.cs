@@ -1,0 +1,40 @@
+using System;
+
+using Android.App;
+using Android.Content;
+using Android.OS;
+
+using Firebase.Messaging;
+
+namespace DeliveryMobile
+{
+    [BroadcastReceiver(Exported = true, Permission = "com.google.android.c2dm.permission.SEND"), IntentFilter(new[] { "com.google.android.c2dm.intent.RECEIVE" })]
+    public class BroadcastReceiverFirebase : BroadcastReceiver
+    {
+
+        #region Methods: Public
+
+        public override void OnReceive(Context context, Intent intent)
+        {
+            this.SaveMessage(intent.Extras);
+        }
+
+        #endregion
+        #region Methods: Private
+
+        private async void SaveMessage(Bundle extras)
+        {
+            if (extras == null) { return; }
+            var message = MyFirebaseMessagingService.GetMessageExtras(extras);
+            if (message != null)
+            {
+                await DatabaseHelper.AddMessageAsync(message);
+                AppDelegate.Sender?.RaiseEventMessageUpdate();
+            }
+        }
+
+        #endregion
+
+    }
+
+}
