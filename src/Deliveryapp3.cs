@@ -73,6 +73,55 @@ namespace DeliveryMobile
 
         #region === СОБЫТИЯ ФОРМЫ ===
 
+        protected override void OnCreate(Bundle savedInstanceState)
+        {
+            base.OnCreate(savedInstanceState);
+            SetContentView(Resource.Layout.FormBookTable);
+            self = this;
+
+            // === Инициализация UI ===
+            lblTitle = FindViewById<TextView>(Resource.Id.lblTitle);
+            btnClose = FindViewById<ImageButton>(Resource.Id.btnClose);
+            svMain = FindViewById<ScrollView>(Resource.Id.svMain);
+
+            btnTerminal = FindViewById<RelativeLayout>(Resource.Id.btnTerminal);
+            lblTerminalCaption = FindViewById<TextView>(Resource.Id.lblTerminalCaption);
+            lblTerminalName = FindViewById<TextView>(Resource.Id.lblTerminalName);
+            lblTerminalDetail = FindViewById<TextView>(Resource.Id.lblTerminalDetail);
+            imgTerminalSelect = FindViewById<ImageView>(Resource.Id.imgTerminalSelect);
+
+            lblDateTimeCaption = FindViewById<TextView>(Resource.Id.lblDateTimeCaption);
+            btnDate = FindViewById<Button>(Resource.Id.btnDate);
+            btnTime = FindViewById<Button>(Resource.Id.btnTime);
+
+            lblPersonCaption = FindViewById<TextView>(Resource.Id.lblPersonCaption);
+            lblPerson = FindViewById<TextView>(Resource.Id.lblPerson);
+            btnMinus = FindViewById<Button>(Resource.Id.btnMinus);
+            btnPlus = FindViewById<Button>(Resource.Id.btnPlus);
+
+            eName = FindViewById<EditText>(Resource.Id.eName);
+            ePhone = FindViewById<EditText>(Resource.Id.ePhone);
+            lblTableCaption = FindViewById<TextView>(Resource.Id.lblTableCaption);
+            eTable = FindViewById<EditText>(Resource.Id.eTable);
+            lblCommentCaption = FindViewById<TextView>(Resource.Id.lblCommentCaption);
+            eComment = FindViewById<EditText>(Resource.Id.eComment);
+
+            btnBook = FindViewById<Button>(Resource.Id.btnBook);
+            vBusy = FindViewById<RelativeLayout>(Resource.Id.vBusy);
+            pbBusy = FindViewById<ImageView>(Resource.Id.pbBusy);
+
+            // === Обработчики событий ===
+            btnClose.Click += (sender, e) => CloseForm();
+            btnTerminal.Click += (sender, e) => StartActivityForResult(new Intent(this, typeof(TerminalListForm)), REQUEST_CODE_TERMINALLISTFORM);
+            btnDate.Click += btnDate_Click;
+            btnTime.Click += btnTime_Click;
+            btnMinus.Click += btnMinus_Click;
+            btnPlus.Click += btnPlus_Click;
+            btnBook.Click += btnBook_Click;
+
+            OnCreateView();
+        }
+
         private void btnDate_Click(object sender, EventArgs e)
         {
             PopupOrderDateDialog popup = new PopupOrderDateDialog("Отмена", "Сейчас", date);
@@ -226,14 +275,14 @@ namespace DeliveryMobile
 
         DateTime GetMinBookDateTimeRound()
         {
-            if (terminal.BookTableGapMinInMinute > 0) return UtilShared.RoundToMinute(DateTime.Now.AddMinutes(terminal.BookTableGapMinInMinute), 5);
-            else if (terminal.BookTableGapMaxInMinute < 60) return UtilShared.RoundToMinute(DateTime.Now.AddMinutes(terminal.BookTableGapMaxInMinute), -5);
+            if (terminal?.BookTableGapMinInMinute > 0) return UtilShared.RoundToMinute(DateTime.Now.AddMinutes(terminal.BookTableGapMinInMinute), 5);
+            else if (terminal?.BookTableGapMaxInMinute < 60) return UtilShared.RoundToMinute(DateTime.Now.AddMinutes(terminal.BookTableGapMaxInMinute), -5);
             else return DateTime.Now.AddHours(1);
         }
 
         DateTime GetMaxBookDateTimeRound()
         {
-            if (terminal.BookTableGapMaxInMinute > 0) return UtilShared.RoundToMinute(DateTime.Now.AddMinutes(terminal.BookTableGapMaxInMinute), -5);
+            if (terminal?.BookTableGapMaxInMinute > 0) return UtilShared.RoundToMinute(DateTime.Now.AddMinutes(terminal.BookTableGapMaxInMinute), -5);
             else return DateTime.MaxValue;
         }
 
@@ -372,7 +421,7 @@ namespace DeliveryMobile
                 ApiDeliveryWorker.DeliveryResponse resp = null;
                 try
                 {
-                    resp = await ApiDeliveryWorker.BookTableAsync(AppSettings.OwnerName, AppSettings.OwnerPhone, terminal.Id, date.Date.AddHours(time.Hour).AddMinutes(time.Minute), person, eTable.Text, eComment.Text, tokenBookTable.Token);
+                    resp = await ApiDeliveryWorker.BookTableAsync(eName.Text, ePhone.Text, terminal.Id, date.Date.AddHours(time.Hour).AddMinutes(time.Minute), person, eTable.Text, eComment.Text, tokenBookTable.Token);
                 }
                 catch { }
 

@@ -11,7 +11,6 @@ using Firebase.Messaging;
 
 using Newtonsoft.Json;
 
-using Xamarin.Essentials;
 
 namespace DeliveryMobile
 {

@@ -467,7 +467,7 @@ namespace DeliveryMobile
         private static async Task UpdateShouldReceivePromoActionsInfoDisableAsync()
         {
             if (!AppSettings.BonusSystem.ShouldReceivePromoActionsInfo) { return; }
-            var response = await ApiDeliveryWorker.Bonus.CustomersUpdate(Guid.NewGuid(), AppSettings.BonusSystem.CustomerId, AppSettings.OwnerPhone, AppSettings.OwnerName, null, null, null, false, null, false, false, null, null);
+            var response = await ApiDeliveryWorker.Bonus.ApiBonus.CustomersUpdate(Guid.NewGuid(), AppSettings.BonusSystem.CustomerId, AppSettings.OwnerPhone, AppSettings.OwnerName, null, null, null, false, null, false, false, null, null);
             if ((response == null) || (response.ErrorCode != ApiDeliveryWorker.Bonus.CustomersUpdateResponseErrorCode.NONE)) { return; }
             AppSettings.BonusSystem.ShouldReceivePromoActionsInfo = false;
         }

@@ -5,12 +5,6 @@ using Android.OS;
 using Android.Runtime;
 using Android.Views;
 using Android.Widget;
-using DeliveryMobile.Classes;
-using DeliveryMobile.Gluon;
-using DeliveryMobile.Global.Api.ShopApps;
-using DeliveryMobile.Search;
-using DeliveryMobile.Util;
-using DeliveryMobile.Util.Api;
 using Newtonsoft.Json;
 using System;
 using System.Collections.Generic;
@@ -50,7 +44,7 @@ namespace DeliveryMobile
             SetContentView(Resource.Layout.productlist);
 
             context = this.Parent ?? this;
-            Util.Util.UtilContext = context;
+            Util.UtilContext = context;
 
             isFreeProductList = Intent.GetBooleanExtra("paramIsMenuFormFrom", false);
             if (!isFreeProductList)
@@ -84,8 +78,8 @@ namespace DeliveryMobile
 
             Overload.SetColor(pbRefresh, AppColor.FormTextListView); // progressbar color
 
-            Util.Util.SetTextFont(isBold: true, "font1", btnBack);
-            Util.Util.SetTextFont(lblMessage, btnCancel);
+            Util.SetTextFont(isBold: true, "font1", btnBack);
+            Util.SetTextFont(lblMessage, btnCancel);
 
             btnBack.Click += btnBack_Click;
             btnFilter.Click += ShowFilterDialog;
@@ -120,7 +114,7 @@ namespace DeliveryMobile
         private void SetAdapter()
         {
             int countForTitle = -1, countForProduct = -1;
-            lvProduct.Adapter = new ProductListAdapter(context, productExList, isFamilyList: false, isProductSearch: false, countForTitle, countForProduct);
+            lvProduct.Adapter = new ProductListAdapter(context, productExList, isPageGroupVisible: false, isShowFeedback: false, countForTitle, countForProduct);
             ((ProductListAdapter)lvProduct.Adapter).OnBasketClick -= OnBasketClick;
             ((ProductListAdapter)lvProduct.Adapter).OnBasketClick += OnBasketClick;
             ((ProductListAdapter)lvProduct.Adapter).OnFeedbackClick -= ShowFeedbackForm;
@@ -129,7 +123,7 @@ namespace DeliveryMobile
 
         private async void OnBasketClick(Product product, int position)
         {
-            Util.Util.VibrateLight(context);
+            Util.VibrateLight(context);
 
             if (await IsShowProductForm(product))
             {
@@ -143,12 +137,12 @@ namespace DeliveryMobile
             }
             catch (Exception ex)
             {
-                Util.Util.ToastShow(ex?.InnerException?.Message ?? "Не удалось добавить товар в корзину", ToastLength.Short, this);
+                Util.ToastShow(ex?.InnerException?.Message ?? "Не удалось добавить товар в корзину", ToastLength.Short, this);
                 return;
             }
 
             Overload.RaiseEventChangeBasket(this, null, false);
-            Util.Util.ToastShow(string.Format("{0} добавлен в корзину", product.Name), ToastLength.Short, this);
+            Util.ToastShow(string.Format("{0} добавлен в корзину", product.Name), ToastLength.Short, this);
         }
 
         public static async Task<bool> IsShowProductForm(Product product)
@@ -190,7 +184,7 @@ namespace DeliveryMobile
 
             isChildFormVisible = true;
             var intent = new Intent(context, typeof(ProductPageForm));
-            Util.Util.SetSharedValue("paramProductList", UtilShared.Serialized(productExList.Select(x => x.Product)));
+            Util.SetSharedValue("paramProductList", UtilShared.Serialized(productExList.Select(x => x.Product)));
             intent.PutExtra("paramPosition", position);
             intent.PutExtra("paramProductId", product.Id.ToString());
             intent.PutExtra("paramIsFromBasket", false);
@@ -233,7 +227,7 @@ namespace DeliveryMobile
                         else
                         {
                             int countW = -1, countH = -1;
-                            ProductListAdapter.LoadImage(v.FindViewById<ImageView>(Resource.Id.imgProduct), fileName, countW, countH);
+                            ProductListAdapter.LoadImage(v.FindViewById<ImageView>(Resource.Id.imgPhoto), fileName, countW, countH);
                             if (productExList[productPosition].Product.IsStickerImageExist)
                             {
                                 string stickerProductFileName = DatabaseHelper.GetPhotoFileName("stickerList", productExList[productPosition].Product.StickerImageId);
@@ -482,9 +476,9 @@ namespace DeliveryMobile
                     productExList = GetFreeProductExList(loyality);
                 }
                 else
-                    productExList = DatabaseHelper.GetProductExListByGroup(group.Id, Settings.AppSettings.OrderTypeActive);
+                    productExList = DatabaseHelper.GetProductExListByGroup(group.Id, AppSettings.OrderTypeActive);
 
-                var terminalIdList = Settings.AppSettings.TerminalIdActiveList;
+                var terminalIdList = AppSettings.TerminalIdActiveList;
 
                 var stopList = DatabaseHelper.GetStopListByTerminal(terminalIdList).Where(s => s.Balance <= 0).Select(s => s.ProductId).ToList();
 

@@ -12,8 +12,7 @@ using Android.Text.Method;
 using Android.Views;
 using Android.Views.InputMethods;
 using Android.Widget;
-using ApiDeliveryWorker.Bonus;
-using ModernHttpClient;
+using static ApiDeliveryWorker.Bonus;
 using Newtonsoft.Json;
 
 using static ApiDeliveryWorker.Bonus.ApiBonus;

@@ -1,0 +1,81 @@
+// Stand-in for Mono.Android's Android.Graphics and Android.Graphics.Drawables: colors, bitmaps by size, typefaces by name.
+using System;
+using System.IO;
+
+namespace Android.Graphics
+{
+    public struct Color
+    {
+        readonly int argb;
+        public Color(int argb) { this.argb = argb; }
+        public Color(int r, int g, int b) : this(r, g, b, 255) { }
+        public Color(int r, int g, int b, int a) { argb = (a & 255) << 24 | (r & 255) << 16 | (g & 255) << 8 | (b & 255); }
+        public byte A => (byte)(argb >> 24);
+        public byte R => (byte)(argb >> 16);
+        public byte G => (byte)(argb >> 8);
+        public byte B => (byte)argb;
+        public int ToArgb() => argb;
+        public static implicit operator int(Color color) => color.argb;
+        public static Color Argb(int alpha, int red, int green, int blue) => new Color(red, green, blue, alpha);
+        public static Color ParseColor(string colorString) => new Color(unchecked((int)Convert.ToUInt32((colorString.Length == 7 ? "ff" : "") + colorString.TrimStart('#'), 16)));
+        public static Color Transparent => new Color(0);
+        public static Color White => new Color(-1);
+        public static Color Black => new Color(unchecked((int)0xff000000));
+        public override string ToString() => $"#{argb:x8}";
+    }
+
+    public enum TypefaceStyle { Normal = 0, Bold = 1, Italic = 2, BoldItalic = 3 }
+
+    public class Typeface : Java.Lang.Object
+    {
+        public string Family { get; private set; }
+        public TypefaceStyle Style { get; private set; }
+        public static Typeface Create(string familyName, TypefaceStyle style) => new Typeface { Family = familyName, Style = style };
+        public static Typeface Create(Typeface family, TypefaceStyle style) => new Typeface { Family = family?.Family, Style = style };
+        public static readonly Typeface Default = Create("sans-serif", TypefaceStyle.Normal);
+    }
+
+    public class Bitmap : Java.Lang.Object
+    {
+        public sealed class Config : Java.Lang.Object { public static readonly Config Argb8888 = new Config(), Rgb565 = new Config(); }
+        public int Width { get; private set; }
+        public int Height { get; private set; }
+        public bool IsRecycled { get; private set; }
+        public static Bitmap CreateBitmap(int width, int height, Config config) => new Bitmap { Width = width, Height = height };
+        public static Bitmap CreateScaledBitmap(Bitmap src, int dstWidth, int dstHeight, bool filter) => CreateBitmap(dstWidth, dstHeight, Config.Argb8888);
+        public void Recycle() => IsRecycled = true;
+    }
+
+    public static class BitmapFactory
+    {
+        // Size from a PNG header; other files count as 1x1.
+        public static Bitmap DecodeFile(string pathName)
+        {
+            if (!File.Exists(pathName)) return null;
+            byte[] h = new byte[24];
+            using (var f = File.OpenRead(pathName)) f.ReadAtLeast(h, 24, false);
+            bool png = h[1] == 'P' && h[2] == 'N' && h[3] == 'G';
+            return Bitmap.CreateBitmap(png ? h[16] << 24 | h[17] << 16 | h[18] << 8 | h[19] : 1, png ? h[20] << 24 | h[21] << 16 | h[22] << 8 | h[23] : 1, Bitmap.Config.Argb8888);
+        }
+    }
+}
+
+namespace Android.Graphics.Drawables
+{
+    public class Drawable : Java.Lang.Object
+    {
+        internal string Name;
+    }
+
+    public class ColorDrawable : Drawable
+    {
+        public ColorDrawable(Color color) { Color = color; Name = color.ToString(); }
+        public Color Color { get; }
+    }
+
+    public class PaintDrawable : ColorDrawable
+    {
+        public PaintDrawable(Color color) : base(color) { }
+        public void SetCornerRadius(float radius) { }
+    }
+}
