@@ -20,6 +20,18 @@ public static class ApiDeliveryWorker
     static readonly HttpClient client = new HttpClient { Timeout = TimeSpan.FromSeconds(20) };
     static string accessToken;
 
+    // токен хранится в настройках (AppSettings.Delivery), без контекста приложения - в памяти
+    static string AccessToken
+    {
+        get { try { return AppSettings.Delivery.AccessToken; } catch { return accessToken; } }
+    }
+
+    static void SaveToken(string token, int expiresIn)
+    {
+        accessToken = token;
+        try { AppSettings.Delivery.UpdateCashAccessToken(token, null, expiresIn); } catch { }
+    }
+
     public enum State { New, Fail, Accepted, Cooking, Ready, OnWay, Delivered, Closed, Cancelled }
 
     public enum ErrorCode { None, Error }
@@ -32,20 +44,21 @@ public static class ApiDeliveryWorker
     }
 
     // запрос к серверу: GET без тела, POST с телом; null при любой ошибке
-    static async Task<T> SendAsync<T>(string path, object body = null, CancellationToken token = default, bool isRetry = true) where T : class
+    static async Task<T> SendAsync<T>(string path, object body = null, CancellationToken cancellationToken = default, bool isRetry = true) where T : class
     {
         try
         {
-            if (accessToken == null && path != "api/token")
+            if (AccessToken == null && path != "api/token")
                 await GetTokenAsync(true);
             using var request = new HttpRequestMessage(body == null ? HttpMethod.Get : HttpMethod.Post, ApiUrl.TrimEnd('/') + "/" + path);
             if (body != null)
                 request.Content = new StringContent(JsonConvert.SerializeObject(body), Encoding.UTF8, "application/json");
-            if (accessToken != null)
-                request.Headers.Authorization = new AuthenticationHeaderValue("Bearer", accessToken);
-            using var response = await client.SendAsync(request, token);
+            var token = AccessToken;
+            if (token != null)
+                request.Headers.Authorization = new AuthenticationHeaderValue("Bearer", token);
+            using var response = await client.SendAsync(request, cancellationToken);
             if (response.StatusCode == HttpStatusCode.Unauthorized && isRetry && await GetTokenAsync(true) != null)
-                return await SendAsync<T>(path, body, token, false);
+                return await SendAsync<T>(path, body, cancellationToken, false);
             if (!response.IsSuccessStatusCode)
                 return null;
             return JsonConvert.DeserializeObject<T>(await response.Content.ReadAsStringAsync());
@@ -64,11 +77,11 @@ public static class ApiDeliveryWorker
 
     public static async Task<string> GetTokenAsync(bool isForce)
     {
-        if (!isForce && accessToken != null)
-            return accessToken;
+        if (!isForce && AccessToken != null)
+            return AccessToken;
         var response = await SendAsync<GetTokenResponse>("api/token", new { DeviceId = Environment.MachineName });
-        accessToken = response?.AccessToken;
-        return accessToken;
+        SaveToken(response?.AccessToken, response?.ExpiresIn ?? 0);
+        return response?.AccessToken;
     }
 
     public static void SendError(string message, string[] details)

@@ -43,7 +43,7 @@ namespace DeliveryMobile
             return aes;
         }
 
-        public static string Encrypt(string text)
+        internal static string Encrypt(string text)
         {
             if (text == null) return null;
             using var aes = CreateAes();
@@ -52,7 +52,7 @@ namespace DeliveryMobile
         }
 
         // null, если строка не зашифрована этим ключом
-        public static string Decrypt(string text)
+        internal static string Decrypt(string text)
         {
             try
             {
@@ -216,7 +216,7 @@ namespace DeliveryMobile
         public static string CardOnlinePanLast => Get<string>("CardOnlinePanLast");
         public static string CardOnlineBankLast => Get<string>("CardOnlineBankLast");
 
-        public static List<BankCard> BankCardList => Get<List<BankCard>>("BankCardList") ?? new List<BankCard>();
+        static List<BankCard> BankCardList => Get<List<BankCard>>("BankCardList") ?? new List<BankCard>();
 
         public static void SaveBankCard(BankCard bankCard)
         {

@@ -10,52 +10,29 @@ using Android.Views;
 
 namespace Android.App
 {
-    public enum Result { Canceled = 0, Ok = -1, FirstUser = 1 }
-    public enum DialogFragmentStyle { Normal = 0, NoTitle = 1, NoFrame = 2, NoInput = 3 }
-    public enum NotificationImportance { Low = 2, Default = 3, High = 4 }
-    [Flags] public enum PendingIntentFlags { Mutable = 0x2000000, Immutable = 0x4000000, UpdateCurrent = 0x8000000, CancelCurrent = 0x10000000, OneShot = 0x40000000 }
+    public enum Result { Canceled = 0, Ok = -1 }
+    public enum DialogFragmentStyle { Normal = 0 }
+    public enum NotificationImportance { Default = 3 }
+    [Flags] public enum PendingIntentFlags { Mutable = 0x2000000, UpdateCurrent = 0x8000000 }
 
     [AttributeUsage(AttributeTargets.Class)]
     public sealed class ActivityAttribute : Attribute
     {
         public string Label { get; set; }
-        public string Icon { get; set; }
         public string Theme { get; set; }
-        public string Name { get; set; }
         public bool MainLauncher { get; set; }
-        public bool NoHistory { get; set; }
-        public bool Exported { get; set; }
         public ScreenOrientation ScreenOrientation { get; set; }
         public LaunchMode LaunchMode { get; set; }
-        public SoftInput WindowSoftInputMode { get; set; }
     }
 
-    [AttributeUsage(AttributeTargets.Class)]
-    public sealed class ApplicationAttribute : Attribute
-    {
-        public string Label { get; set; }
-        public string Icon { get; set; }
-        public string Theme { get; set; }
-        public bool AllowBackup { get; set; }
-        public bool UsesCleartextTraffic { get; set; }
-    }
-
-    [AttributeUsage(AttributeTargets.Class)]
-    public sealed class ServiceAttribute : Attribute
-    {
-        public bool Exported { get; set; }
-        public bool Enabled { get; set; }
-        public string Name { get; set; }
-    }
+    [AttributeUsage(AttributeTargets.Class)] public sealed class ApplicationAttribute : Attribute { }
+    [AttributeUsage(AttributeTargets.Class)] public sealed class ServiceAttribute : Attribute { public bool Exported { get; set; } }
 
     [AttributeUsage(AttributeTargets.Class, AllowMultiple = true)]
     public sealed class IntentFilterAttribute : Attribute
     {
         public IntentFilterAttribute(string[] actions) { Actions = actions; }
         public string[] Actions { get; }
-        public string[] Categories { get; set; }
-        public string DataScheme { get; set; }
-        public int Priority { get; set; }
     }
 
     public class Application : Context
@@ -67,10 +44,7 @@ namespace Android.App
         public virtual void OnCreate() { }
     }
 
-    public abstract class Service : Context
-    {
-        public virtual void OnCreate() { }
-    }
+    public abstract class Service : Context { public virtual void OnCreate() { } }
 
     enum State { New, Created, Resumed, Paused, Destroyed }
 
@@ -83,12 +57,10 @@ namespace Android.App
         internal Intent resultData;
 
         public Activity() { Window = new Window(this, this); }
-
         public Intent Intent { get; set; }
         public Window Window { get; }
         public Activity Parent { get; internal set; }
         public bool IsFinishing { get; internal set; }
-        public bool IsDestroyed => state == State.Destroyed;
         public LayoutInflater LayoutInflater => LayoutInflater.From(this);
         public FragmentManager FragmentManager => new FragmentManager(this);
         public View CurrentFocus => Window.CurrentFocus;
@@ -106,9 +78,24 @@ namespace Android.App
         public virtual void OnBackPressed() => Finish();
 
         internal void PerformCreate() { state = State.Created; OnCreate(null); OnStart(); }
-        internal void PerformResume() { if (state != State.Created && state != State.Paused) return; if (state == State.Paused) { OnRestart(); OnStart(); } state = State.Resumed; OnResume(); }
-        internal void PerformPause() { if (state != State.Resumed) return; state = State.Paused; OnPause(); }
-        internal void PerformDestroy() { if (state == State.Destroyed) return; PerformPause(); state = State.Destroyed; OnStop(); OnDestroy(); Rt.Dialogs.RemoveAll(d => d.Owner == this); }
+        internal void PerformResume()
+        {
+            if (state != State.Created && state != State.Paused) return;
+            if (state == State.Paused) { OnRestart(); OnStart(); }
+            state = State.Resumed;
+            OnResume();
+        }
+        internal void PerformPause() { if (state == State.Resumed) { state = State.Paused; OnPause(); } }
+        internal void PerformDestroy()
+        {
+            if (state == State.Destroyed) return;
+            PerformPause();
+            state = State.Destroyed;
+            OnStop();
+            OnDestroy();
+            Rt.Dialogs.RemoveAll(d => d.Owner == this);
+        }
+        internal bool IsDestroyed => state == State.Destroyed;
         internal void PerformNewIntent(Intent intent) => OnNewIntent(intent);
         internal void PerformActivityResult(int code, Result result, Intent data) => OnActivityResult(code, result, data);
 
@@ -123,50 +110,41 @@ namespace Android.App
         public void StartActivityForResult(Intent intent, int requestCode, Bundle options) => Rt.StartActivity(this, intent, requestCode);
         public void SetResult(Result resultCode) => this.resultCode = resultCode;
         public void SetResult(Result resultCode, Intent data) { this.resultCode = resultCode; resultData = data; }
+        // As Android: a child's Finish finishes its parent.
         public virtual void FinishFromChild(Activity child) => Finish();
         public void Finish() { if (Parent != null) Parent.FinishFromChild(this); else Rt.Finish(this); }
         public void OverridePendingTransition(int enterAnim, int exitAnim) { }
         public void RunOnUiThread(Action action) { if (Rt.OnUiThread) action(); else Rt.Post(action); }
 
         public Permission CheckSelfPermission(string permission) => Rt.State.Granted.Contains(permission) ? Permission.Granted : Permission.Denied;
-        public bool ShouldShowRequestPermissionRationale(string permission) => !Rt.State.Granted.Contains(permission) && Rt.State.Denied.TryGetValue(permission, out int n) && n == 1;
+        public bool ShouldShowRequestPermissionRationale(string permission) => !Rt.State.Granted.Contains(permission) && Rt.State.Denied.GetValueOrDefault(permission) == 1;
         public void RequestPermissions(string[] permissions, int requestCode) => Rt.RequestPermissions(this, permissions, requestCode);
     }
 
     public class ActivityGroup : Activity
     {
         public ActivityGroup() { LocalActivityManager = new LocalActivityManager(this); }
-        public ActivityGroup(bool singleActivityMode) : this() { }
         public LocalActivityManager LocalActivityManager { get; }
-        protected override void OnResume() { base.OnResume(); LocalActivityManager.DispatchResume(); }
-        protected override void OnPause() { base.OnPause(); LocalActivityManager.DispatchPause(); }
-        protected override void OnDestroy() { base.OnDestroy(); LocalActivityManager.DispatchDestroy(); }
+        protected override void OnResume() { base.OnResume(); LocalActivityManager.Dispatch(true); }
+        protected override void OnPause() { base.OnPause(); LocalActivityManager.Dispatch(false); }
+        protected override void OnDestroy() { base.OnDestroy(); foreach (var id in LocalActivityManager.Ids) LocalActivityManager.DestroyActivity(id, true); }
     }
 
     public class TabActivity : ActivityGroup
     {
-        // As Android: the content's @android:id/tabhost, or a default TabHost (tabs + tabcontent) when none was set.
+        // As Android: the content's @android:id/tabhost, set up with this group's LocalActivityManager.
         public Widget.TabHost TabHost
         {
             get
             {
-                var host = FindViewById<Widget.TabHost>(Android.Resource.Id.TabHost);
-                if (host == null)
-                {
-                    host = new Widget.TabHost(this) { Id = Android.Resource.Id.TabHost };
-                    var box = new Widget.LinearLayout(this) { Orientation = Widget.Orientation.Vertical };
-                    box.AddView(new Widget.FrameLayout(this) { Id = Android.Resource.Id.TabContent });
-                    box.AddView(new Widget.TabWidget(this) { Id = Android.Resource.Id.Tabs });
-                    host.AddView(box);
-                    SetContentView(host);
-                }
+                var host = FindViewById<Widget.TabHost>(Android.Resource.Id.TabHost) ?? throw new Java.Lang.Exception("RuntimeException: Your content must have a TabHost whose id attribute is 'android.R.id.tabhost'");
                 host.Setup(LocalActivityManager);
                 return host;
             }
         }
     }
 
-    // Child activities of a group (single-activity mode: starting one pauses the one shown before).
+    // Child activities of a group; starting one pauses the one shown before (single-activity mode).
     public class LocalActivityManager : Java.Lang.Object
     {
         readonly Activity host;
@@ -174,21 +152,21 @@ namespace Android.App
         bool resumed;
 
         internal LocalActivityManager(Activity host) { this.host = host; }
-
         public Activity CurrentActivity { get; private set; }
-        public string CurrentId { get; private set; }
-        public Activity GetActivity(string id) => activities.TryGetValue(id, out var a) ? a : null;
+        public Activity GetActivity(string id) => activities.GetValueOrDefault(id);
+        internal List<string> Ids => activities.Keys.ToList();
 
+        // As Android: the same component comes back with OnNewIntent for SingleTop, resumed as is for an equal intent
+        // without ClearTop; otherwise the old one is destroyed and a new one created.
         public Window StartActivity(string id, Intent intent)
         {
-            activities.TryGetValue(id, out var a);
-            if (a != null && a.GetType() == intent.Component)
+            var a = activities.GetValueOrDefault(id);
+            if (a?.GetType() == intent.Component)
             {
                 bool singleTop = intent.Flags.HasFlag(ActivityFlags.SingleTop) || Rt.Attr(a.GetType())?.LaunchMode == LaunchMode.SingleTop;
-                bool same = a.Intent?.Action == intent.Action && a.Intent?.Data?.ToString() == intent.Data?.ToString();
-                if (singleTop || (same && !intent.Flags.HasFlag(ActivityFlags.ClearTop)))
+                if (singleTop || (a.Intent.Action == intent.Action && a.Intent.Data?.ToString() == intent.Data?.ToString() && !intent.Flags.HasFlag(ActivityFlags.ClearTop)))
                 {
-                    Show(id, a);
+                    Show(a);
                     if (singleTop) a.PerformNewIntent(intent);
                     if (resumed) a.PerformResume();
                     return a.Window;
@@ -199,17 +177,16 @@ namespace Android.App
             a.Intent = intent;
             a.Parent = host;
             activities[id] = a;
-            Show(id, a);
+            Show(a);
             a.PerformCreate();
             if (resumed) a.PerformResume();
             return a.Window;
         }
 
-        void Show(string id, Activity a)
+        void Show(Activity a)
         {
-            if (CurrentActivity != null && CurrentActivity != a) CurrentActivity.PerformPause();
+            if (CurrentActivity != a) CurrentActivity?.PerformPause();
             CurrentActivity = a;
-            CurrentId = id;
         }
 
         public Window DestroyActivity(string id, bool finish)
@@ -217,77 +194,64 @@ namespace Android.App
             if (!activities.Remove(id, out var a)) return null;
             a.IsFinishing = finish;
             a.PerformDestroy();
-            if (a == CurrentActivity) { CurrentActivity = null; CurrentId = null; }
+            if (a == CurrentActivity) CurrentActivity = null;
             return a.Window;
         }
 
-        public void RemoveAllActivities() { foreach (var id in activities.Keys.ToList()) DestroyActivity(id, true); }
-        internal void DispatchResume() { resumed = true; CurrentActivity?.PerformResume(); }
-        internal void DispatchPause() { resumed = false; CurrentActivity?.PerformPause(); }
-        internal void DispatchDestroy() => RemoveAllActivities();
+        internal void Dispatch(bool resume)
+        {
+            resumed = resume;
+            if (resume) CurrentActivity?.PerformResume(); else CurrentActivity?.PerformPause();
+        }
     }
 
     public class ActivityOptions : Java.Lang.Object
     {
         public static ActivityOptions MakeCustomAnimation(Context context, int enterResId, int exitResId) => new ActivityOptions();
-        public Bundle ToBundle() => new Bundle();
+        public Bundle ToBundle() => null;
     }
 
     public class Dialog : Java.Lang.Object, IDialogInterface
     {
         internal DialogFragment Fragment;
         internal bool Cancelable = true;
-        public Dialog(Context context) : this(context, 0) { }
-        public Dialog(Context context, int themeResId) { Context = context; Window = new Window(context, this); Owner = context as Activity; }
-        public Context Context { get; }
+        public Dialog(Context context) { Window = new Window(context, this); Owner = context as Activity; }
         public Window Window { get; }
         internal Activity Owner { get; }
-        public bool IsShowing => Rt.Dialogs.Contains(this);
         public void SetContentView(View view) => Window.SetContentView(view);
-        public void SetCancelable(bool flag) => Cancelable = flag;
         public void SetCanceledOnTouchOutside(bool cancel) { }
-        public void Show() { if (!IsShowing) Rt.Dialogs.Add(this); }
+        public void Show() { if (!Rt.Dialogs.Contains(this)) Rt.Dialogs.Add(this); }
         public void Dismiss() { if (Fragment != null) Fragment.Dismiss(); else Rt.Dialogs.Remove(this); }
-        public void Cancel() { Fragment?.OnCancel(this); Dismiss(); }
+        internal void Cancel() { Fragment?.OnCancel(this); Dismiss(); }
     }
 
     public class FragmentManager : Java.Lang.Object
     {
         internal readonly Activity Activity;
         internal FragmentManager(Activity activity) { Activity = activity; }
-        public FragmentTransaction BeginTransaction() => new FragmentTransaction(Activity);
+        public FragmentTransaction BeginTransaction() => new FragmentTransaction { Activity = Activity };
     }
 
-    public class FragmentTransaction : Java.Lang.Object
-    {
-        internal readonly Activity Activity;
-        internal FragmentTransaction(Activity activity) { Activity = activity; }
-    }
+    public class FragmentTransaction : Java.Lang.Object { internal Activity Activity; }
 
     public class Fragment : Java.Lang.Object
     {
         public Activity Activity { get; internal set; }
-        public Context Context => Activity;
         public View View { get; internal set; }
-        public string Tag { get; internal set; }
-        public bool IsAdded => Activity != null;
         public virtual void OnCreate(Bundle savedInstanceState) { }
         public virtual View OnCreateView(LayoutInflater inflater, ViewGroup container, Bundle savedInstanceState) => null;
         public virtual void OnActivityCreated(Bundle savedInstanceState) { }
         public virtual void OnStart() { }
-        public virtual void OnResume() { }
-        public virtual void OnPause() { }
         public virtual void OnStop() { }
-        public virtual void OnDestroyView() { }
         public virtual void OnDestroy() { }
     }
 
-    // Shown at once over its activity: OnCreate, OnCreateDialog, OnCreateView, OnActivityCreated, OnStart, OnResume.
+    // Shown at once over its activity: OnCreate, OnCreateDialog, OnCreateView, OnActivityCreated, OnStart.
     public class DialogFragment : Fragment
     {
         bool cancelable = true;
         public Dialog Dialog { get; private set; }
-        public bool Cancelable { get => cancelable; set { cancelable = value; Dialog?.SetCancelable(value); } }
+        public bool Cancelable { get => cancelable; set { cancelable = value; if (Dialog != null) Dialog.Cancelable = value; } }
         public void SetStyle(DialogFragmentStyle style, int theme) { }
         public virtual Dialog OnCreateDialog(Bundle savedInstanceState) => new Dialog(Activity);
         public virtual void OnCancel(IDialogInterface dialog) { }
@@ -295,35 +259,26 @@ namespace Android.App
 
         public int Show(FragmentTransaction transaction, string tag)
         {
-            if (transaction == null) throw new NullReferenceException();
             Activity = transaction.Activity;
-            Tag = tag;
             OnCreate(null);
             Dialog = OnCreateDialog(null);
             Dialog.Fragment = this;
-            Dialog.SetCancelable(cancelable);
+            Dialog.Cancelable = cancelable;
             View = OnCreateView(LayoutInflater.From(Activity), null, null);
             if (View != null) Dialog.SetContentView(View);
             OnActivityCreated(null);
             Dialog.Show();
             OnStart();
-            OnResume();
             return 0;
         }
-
-        public void Show(FragmentManager manager, string tag) => Show(manager.BeginTransaction(), tag);
 
         public void Dismiss()
         {
             if (Dialog == null || !Rt.Dialogs.Remove(Dialog)) return;
-            OnPause();
             OnStop();
             OnDismiss(Dialog);
-            OnDestroyView();
             OnDestroy();
         }
-
-        public void DismissAllowingStateLoss() => Dismiss();
     }
 
     public class PendingIntent : Java.Lang.Object
@@ -332,11 +287,7 @@ namespace Android.App
         public static PendingIntent GetActivity(Context context, int requestCode, Intent intent, PendingIntentFlags flags) => new PendingIntent { Intent = intent };
     }
 
-    public class NotificationChannel : Java.Lang.Object
-    {
-        public NotificationChannel(string id, string name, NotificationImportance importance) { Id = id; }
-        public string Id { get; }
-    }
+    public class NotificationChannel : Java.Lang.Object { public NotificationChannel(string id, string name, NotificationImportance importance) { } }
 
     public class Notification : Java.Lang.Object
     {
@@ -363,9 +314,6 @@ namespace Android.App
     {
         public static NotificationManager FromContext(Context context) => new NotificationManager();
         public void CreateNotificationChannel(NotificationChannel channel) { }
-        public void Notify(int id, Notification notification) => Rt.Notify(null, id, notification);
         public void Notify(string tag, int id, Notification notification) => Rt.Notify(tag, id, notification);
-        public void Cancel(int id) => Rt.Notifications.RemoveAll(n => n.Tag == null && n.Id == id);
-        public void CancelAll() => Rt.Notifications.Clear();
     }
 }

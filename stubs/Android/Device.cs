@@ -24,6 +24,7 @@ namespace Android.App
         public AppCrashException(Exception inner) : base("FATAL EXCEPTION: main\n" + inner, inner) { }
     }
 
+    // Kept in <data dir>/device.json: what Android keeps per install (FCM token, topics, runtime permissions).
     class DeviceState
     {
         public string Token { get; set; }
@@ -41,14 +42,12 @@ namespace Android.App
         internal static DeviceState State = new DeviceState();
         internal static readonly List<Activity> Stack = new List<Activity>();
         internal static readonly List<Dialog> Dialogs = new List<Dialog>();
-        internal static readonly List<Note> Notifications = new List<Note>();
+        internal static readonly List<(int N, string Tag, int Id, Notification Notification)> Notifications = new List<(int, string, int, Notification)>();
         internal static (Activity Activity, string[] Permissions, int Code)? Pending;
         internal static Activity Top => Stack.LastOrDefault();
         static readonly List<string> events = new List<string>();
         static int noteSeq;
         static FirebaseMessagingService service;
-
-        internal class Note { public int N, Id; public string Tag; public Notification Notification; }
 
         internal static void Record(string line) { lock (events) events.Add(line); }
         internal static List<string> TakeEvents() { lock (events) { var l = events.ToList(); events.Clear(); return l; } }
@@ -61,17 +60,19 @@ namespace Android.App
         static readonly Stopwatch clock = Stopwatch.StartNew();
         static Thread ui;
         static bool busy, stop;
-        static int asyncOps;
+        static int asyncOps, generation;
         static long lastWork, offset;
-        internal static Exception Crash;
+        static Exception crash;
 
-        internal static long Now => clock.ElapsedMilliseconds + offset;
+        static long Now => clock.ElapsedMilliseconds + offset;
         internal static bool OnUiThread => Thread.CurrentThread == ui;
-
         internal static void Post(Action action) { lock (gate) { queue.Enqueue(action); lastWork = clock.ElapsedMilliseconds; Monitor.PulseAll(gate); } }
         internal static void PostDelayed(Action action, long ms) { lock (gate) { delayed.Add((Now + ms, action)); Monitor.PulseAll(gate); } }
+        internal static void Advance(long ms) { lock (gate) { offset += ms; Monitor.PulseAll(gate); } }
+        internal static void Stop() { lock (gate) { stop = true; Monitor.PulseAll(gate); } }
         static void Op(int d) { lock (gate) { asyncOps += d; lastWork = clock.ElapsedMilliseconds; Monitor.PulseAll(gate); } }
 
+        // Every await of app code started on the UI thread resumes there; async void methods are counted as pending work.
         class UiContext : SynchronizationContext
         {
             public override void Post(SendOrPostCallback d, object state) => Rt.Post(() => d(state));
@@ -81,18 +82,12 @@ namespace Android.App
             public override SynchronizationContext CreateCopy() => this;
         }
 
-        internal static void Start()
-        {
-            lock (gate) { queue.Clear(); delayed.Clear(); busy = stop = false; asyncOps = 0; offset = 0; Crash = null; }
-            ui = new Thread(Loop) { IsBackground = true, Name = "main" };
-            ui.Start();
-        }
-
-        internal static void Stop() { lock (gate) { stop = true; Monitor.PulseAll(gate); } }
-
+        // An exception reaching the loop crashes the app, as on Android.
         static void Loop()
         {
+            int me = generation;
             SynchronizationContext.SetSynchronizationContext(new UiContext());
+            System.Globalization.CultureInfo.CurrentCulture = new System.Globalization.CultureInfo("ru-RU");
             while (true)
             {
                 Action action;
@@ -100,21 +95,21 @@ namespace Android.App
                 {
                     while (true)
                     {
-                        if (stop) return;
+                        if (stop || me != generation) return;
                         if (queue.Count > 0) { action = queue.Dequeue(); break; }
-                        int i = delayed.FindIndex(d => d.Due <= Now && d.Due == delayed.Min(x => x.Due));
-                        if (i >= 0) { action = delayed[i].Action; delayed.RemoveAt(i); break; }
+                        var due = delayed.Where(d => d.Due <= Now).OrderBy(d => d.Due).FirstOrDefault();
+                        if (due.Action != null) { action = due.Action; delayed.Remove(due); break; }
                         Monitor.Wait(gate, 20);
                     }
                     busy = true;
                 }
                 try { action(); }
-                catch (Exception e) { lock (gate) { Crash = e; stop = true; } return; }
+                catch (Exception e) { lock (gate) { crash = e; stop = true; } return; }
                 finally { lock (gate) { busy = false; lastWork = clock.ElapsedMilliseconds; Monitor.PulseAll(gate); } }
             }
         }
 
-        // Idle: nothing queued or running, no async void method of the app pending, quiet for 100 ms.
+        // Idle: nothing queued or running, no async void method of the app pending, quiet for 100 ms (at most 30 s).
         // Timers due within a second are run at once by moving the virtual clock forward.
         internal static void WaitIdle()
         {
@@ -122,21 +117,18 @@ namespace Android.App
             lock (gate)
                 while (true)
                 {
-                    if (Crash != null) throw new AppCrashException(Crash);
+                    if (crash != null) throw new AppCrashException(crash);
                     if (stop || sw.ElapsedMilliseconds > 30000) return;
                     if (queue.Count == 0 && !busy && asyncOps <= 0 && clock.ElapsedMilliseconds - lastWork >= 100)
                     {
                         long next = delayed.Count == 0 ? long.MaxValue : delayed.Min(d => d.Due);
                         if (next - Now > 1000) return;
-                        if (next > Now) offset += next - Now;
+                        offset += Math.Max(0, next - Now);
                         lastWork = clock.ElapsedMilliseconds;
-                        Monitor.PulseAll(gate);
                     }
                     Monitor.Wait(gate, 10);
                 }
         }
-
-        internal static void Advance(long ms) { lock (gate) { offset += ms; Monitor.PulseAll(gate); } }
 
         internal static T RunOnUi<T>(Func<T> f)
         {
@@ -144,9 +136,36 @@ namespace Android.App
             T result = default;
             bool done = false;
             Post(() => { try { result = f(); } finally { lock (gate) { done = true; Monitor.PulseAll(gate); } } });
-            lock (gate) while (!done && Crash == null && !stop) Monitor.Wait(gate, 20);
-            if (Crash != null) throw new AppCrashException(Crash);
+            lock (gate) while (!done && crash == null && !stop) Monitor.Wait(gate, 20);
+            if (crash != null) throw new AppCrashException(crash);
             return result;
+        }
+
+        internal static void Boot(Assembly app, string dataDir)
+        {
+            AppAssembly = app;
+            DataDir = dataDir;
+            Directory.CreateDirectory(dataDir);
+            string statePath = Path.Combine(dataDir, "device.json");
+            bool fresh = !File.Exists(statePath);
+            State = fresh ? new DeviceState() : JsonSerializer.Deserialize<DeviceState>(File.ReadAllText(statePath));
+            Stack.Clear(); Dialogs.Clear(); Notifications.Clear(); TakeEvents();
+            Pending = null; service = null; Online = true; Clip = null;
+            SharedPreferences.Reset();
+            lock (gate) { queue.Clear(); delayed.Clear(); busy = stop = false; asyncOps = 0; offset = 0; crash = null; generation++; }
+            (ui = new Thread(Loop) { IsBackground = true, Name = "main" }).Start();
+            // As Android starts an app: the [Application] class, then the MainLauncher activity; a new install gets its FCM token.
+            Post(() =>
+            {
+                var appType = app.GetTypes().FirstOrDefault(t => t.GetCustomAttribute<ApplicationAttribute>() != null);
+                var application = appType == null ? new Application() : (Application)(appType.GetConstructor(Type.EmptyTypes)?.Invoke(null)
+                    ?? Activator.CreateInstance(appType, IntPtr.Zero, Runtime.JniHandleOwnership.DoNotTransfer));
+                Application.Context = application;
+                application.OnCreate();
+                var main = app.GetTypes().First(t => typeof(Activity).IsAssignableFrom(t) && Attr(t)?.MainLauncher == true);
+                StartActivity(null, new Intent(application, main) { Action = Intent.ActionMain }, -1);
+                if (fresh) Post(() => Service()?.OnNewToken(Token()));
+            });
         }
 
         #endregion
@@ -154,12 +173,14 @@ namespace Android.App
 
         internal static ActivityAttribute Attr(Type t) => t.GetCustomAttribute<ActivityAttribute>();
 
+        // An intent with an action (URL, dialer, settings) is recorded, not executed.
         internal static void StartActivity(Activity from, Intent intent, int requestCode)
         {
-            if (intent.Component == null) { Record("intent " + intent); return; }
-            Post(() => Launch(from, intent, requestCode));
+            if (intent.Component == null) Record("intent " + intent);
+            else Post(() => Launch(from, intent, requestCode));
         }
 
+        // ClearTop finishes what lies above an existing instance; with SingleTop that instance gets OnNewIntent.
         static void Launch(Activity from, Intent intent, int requestCode)
         {
             var type = intent.Component;
@@ -200,6 +221,7 @@ namespace Android.App
             });
         }
 
+        // The system dialog pauses the top activity until `grant` / `deny`; twice denied, Android answers at once.
         internal static void RequestPermissions(Activity a, string[] permissions, int code) => Post(() =>
         {
             if (permissions.All(State.Granted.Contains) || permissions.Any(p => State.Denied.GetValueOrDefault(p) >= 2))
@@ -207,15 +229,15 @@ namespace Android.App
             else { Pending = (a, permissions, code); Top?.PerformPause(); }
         });
 
-        // grant / deny: answers the pending request, or else switches the manifest's permissions in the settings.
+        // Without a pending request, grant / deny switch the permission in the app's settings.
         internal static void Answer(bool grant)
         {
-            var perms = Pending?.Permissions ?? Xml("AndroidManifest.xml").Root.Elements("uses-permission").Select(e => (string)e.Attribute(A + "name")).ToArray();
+            var perms = Pending?.Permissions ?? new[] { Manifest.Permission.PostNotifications };
             foreach (var p in perms)
                 if (grant) { State.Granted.Add(p); State.Denied.Remove(p); }
                 else { State.Granted.Remove(p); if (Pending != null) State.Denied[p] = State.Denied.GetValueOrDefault(p) + 1; }
             SaveState();
-            if (Pending is not var (activity, permissions, code)) { Record($"settings: {(grant ? "granted" : "revoked")} {string.Join(", ", perms)}"); return; }
+            if (Pending is not var (activity, permissions, code)) { Record($"settings: {(grant ? "granted" : "revoked")} {perms[0]}"); return; }
             Pending = null;
             activity.OnRequestPermissionsResult(code, permissions, permissions.Select(p => grant ? Permission.Granted : Permission.Denied).ToArray());
             Top?.PerformResume();
@@ -224,23 +246,22 @@ namespace Android.App
         #endregion
         #region Notifications, Firebase
 
+        // As Android 13+: not shown without POST_NOTIFICATIONS; the same tag and id replace the earlier one.
         internal static void Notify(string tag, int id, Notification n)
         {
             lock (Notifications)
             {
                 if (!State.Granted.Contains(Manifest.Permission.PostNotifications)) { Record($"notification not shown (no {Manifest.Permission.PostNotifications}): \"{n.Title}\""); return; }
                 Notifications.RemoveAll(x => x.Tag == tag && x.Id == id);
-                var note = new Note { N = ++noteSeq, Tag = tag, Id = id, Notification = n };
-                Notifications.Add(note);
-                Record($"notification {note.N} \"{n.Title}\" \"{n.Text}\"");
+                Notifications.Add((++noteSeq, tag, id, n));
+                Record($"notification {noteSeq} \"{n.Title}\" \"{n.Text}\"");
             }
         }
 
         internal static void Open(int n)
         {
-            Note note;
-            lock (Notifications) note = Notifications.FirstOrDefault(x => x.N == n);
-            if (note == null) { Record($"? no notification {n}"); return; }
+            var note = Notifications.FirstOrDefault(x => x.N == n);
+            if (note.Notification == null) { Record($"? no notification {n}"); return; }
             if (note.Notification.AutoCancel) lock (Notifications) Notifications.Remove(note);
             if (note.Notification.ContentIntent != null) StartActivity(null, note.Notification.ContentIntent.Intent, -1);
         }
@@ -264,82 +285,53 @@ namespace Android.App
         static FirebaseMessagingService Service()
         {
             if (service == null && Components(typeof(FirebaseMessagingService), "com.google.firebase.MESSAGING_EVENT").FirstOrDefault() is Type t)
-            {
-                service = (FirebaseMessagingService)Activator.CreateInstance(t);
-                service.OnCreate();
-            }
+                (service = (FirebaseMessagingService)Activator.CreateInstance(t)).OnCreate();
             return service;
         }
 
+        // The RECEIVE broadcast to the receivers with that filter, then the RemoteMessage to the messaging service.
         internal static void Push(Dictionary<string, string> data)
         {
             var intent = new Intent("com.google.android.c2dm.intent.RECEIVE");
             foreach (var kv in data) intent.PutExtra(kv.Key, kv.Value);
-            foreach (var t in Components(typeof(BroadcastReceiver), intent.Action))
-                ((BroadcastReceiver)Activator.CreateInstance(t)).OnReceive(Application.Context, intent);
+            foreach (var t in Components(typeof(BroadcastReceiver), intent.Action)) ((BroadcastReceiver)Activator.CreateInstance(t)).OnReceive(Application.Context, intent);
             var n = data.ContainsKey("title") || data.ContainsKey("body") ? new RemoteMessage.Notification
             { Title = data.GetValueOrDefault("title"), Body = data.GetValueOrDefault("body"), Tag = data.GetValueOrDefault("tag"), Icon = data.GetValueOrDefault("icon"), Sound = data.GetValueOrDefault("sound") } : null;
             Service()?.OnMessageReceived(new RemoteMessage(data, n));
         }
 
-        internal static void Boot(Assembly app, string dataDir)
-        {
-            AppAssembly = app;
-            DataDir = dataDir;
-            Directory.CreateDirectory(dataDir);
-            string statePath = Path.Combine(dataDir, "device.json");
-            bool fresh = !File.Exists(statePath);
-            State = fresh ? new DeviceState() : JsonSerializer.Deserialize<DeviceState>(File.ReadAllText(statePath));
-            Stack.Clear(); Dialogs.Clear(); Notifications.Clear(); TakeEvents();
-            Pending = null; service = null; Online = true; Clip = null;
-            Content.SharedPreferences.Reset();
-            Start();
-            Post(() =>
-            {
-                var appType = app.GetTypes().FirstOrDefault(t => t.GetCustomAttribute<ApplicationAttribute>() != null);
-                var application = appType == null ? new Application() : (Application)(appType.GetConstructor(Type.EmptyTypes)?.Invoke(null)
-                    ?? Activator.CreateInstance(appType, IntPtr.Zero, Runtime.JniHandleOwnership.DoNotTransfer));
-                Application.Context = application;
-                application.OnCreate();
-                var main = app.GetTypes().First(t => typeof(Activity).IsAssignableFrom(t) && Attr(t)?.MainLauncher == true);
-                StartActivity(null, new Intent(application, main) { Action = Intent.ActionMain }, -1);
-                if (fresh) Post(() => Service()?.OnNewToken(Token()));
-            });
-        }
-
         #endregion
         #region Resources
 
-        internal static readonly XNamespace A = "http://schemas.android.com/apk/res/android";
+        static readonly XNamespace A = "http://schemas.android.com/apk/res/android";
         static readonly Dictionary<string, Dictionary<int, string>> names = new Dictionary<string, Dictionary<int, string>>();
-        static readonly Dictionary<string, int> extraIds = new Dictionary<string, int>();
         static readonly Dictionary<string, XDocument> xml = new Dictionary<string, XDocument>();
+        static readonly Dictionary<string, Type> viewTypes = new Dictionary<string, Type>();
         static Dictionary<string, string> values;
 
+        // Names of the app's Resource.<kind> constants (and of Android.Resource.Id, in lower case, for ids).
         static Dictionary<int, string> Names(string kind)
         {
             lock (names)
             {
                 if (names.TryGetValue(kind, out var map)) return map;
-                var fields = (AppAssembly?.GetType("DeliveryMobile.Resource+" + kind)?.GetFields() ?? new FieldInfo[0]).Select(f => (Value: (int)f.GetValue(null), f.Name));
+                var fields = (AppAssembly?.GetType("DeliveryMobile.Resource+" + kind)?.GetFields() ?? new FieldInfo[0]).Select(f => ((int)f.GetValue(null), f.Name));
                 if (kind == "Id") fields = fields.Concat(typeof(Android.Resource.Id).GetFields().Select(f => ((int)f.GetValue(null), f.Name.ToLower())));
                 map = new Dictionary<int, string>();
-                foreach (var f in fields) map.TryAdd(f.Value, f.Name);
+                foreach (var (value, name) in fields) map.TryAdd(value, name);
                 return names[kind] = map;
             }
         }
 
         internal static string ResourceName(string kind, int id) => Names(kind).GetValueOrDefault(id);
-
-        internal static string IdName(int id) => id == View.NoId ? null : ResourceName("Id", id) ?? extraIds.FirstOrDefault(kv => kv.Value == id).Key;
+        internal static string IdName(int id) => ResourceName("Id", id);
 
         internal static int IdOf(string reference)
         {
             string name = reference.Substring(reference.IndexOf('/') + 1);
             var ids = Names("Id");
-            if (!reference.StartsWith("@android:") && ids.FirstOrDefault(kv => kv.Value == name && kv.Key >> 24 != 1) is var kv1 && kv1.Value != null) return kv1.Key;
-            if (ids.FirstOrDefault(kv => kv.Value == name.ToLower() && kv.Key >> 24 == 1) is var kv2 && kv2.Value != null) return kv2.Key;
-            lock (extraIds) { if (!extraIds.TryGetValue(name, out int id)) extraIds[name] = id = 0x7f0f0000 + extraIds.Count; return id; }
+            if (!reference.StartsWith("@android:") && ids.FirstOrDefault(kv => kv.Value == name && kv.Key >> 24 != 1) is { Value: not null } app) return app.Key;
+            return ids.FirstOrDefault(kv => kv.Value == name.ToLower() && kv.Key >> 24 == 1) is { Value: not null } android ? android.Key : View.NoId;
         }
 
         internal static string DrawableName(int id) => id >> 24 == 1 ? "android" : ResourceName("Drawable", id) ?? ResourceName("Color", id)
@@ -363,16 +355,11 @@ namespace Android.App
             return values.GetValueOrDefault(type + "/" + name);
         }
 
-        internal static string Text(string value)
-        {
-            if (value.StartsWith("@string/")) value = Values("string", value.Substring(8)) ?? throw new Content.Res.Resources.NotFoundException(value);
-            return value.Replace("\\n", "\n").Replace("\\'", "'").Replace("\\\"", "\"");
-        }
+        internal static string Text(string value) => (value.StartsWith("@string/") ? Values("string", value.Substring(8)) ?? throw new Content.Res.Resources.NotFoundException(value) : value)
+            .Replace("\\n", "\n").Replace("\\'", "'").Replace("\\\"", "\"");
 
         internal static string ManifestAttr(string name) => (string)Xml("AndroidManifest.xml").Root.Attribute(A + name);
-        internal static string PackageName => AppAssembly == null ? "app" : (string)Xml("AndroidManifest.xml").Root.Attribute("package");
-
-        static readonly Dictionary<string, Type> viewTypes = new Dictionary<string, Type>();
+        internal static string PackageName => (string)Xml("AndroidManifest.xml").Root.Attribute("package");
 
         internal static Type ViewType(string tag)
         {
@@ -380,7 +367,7 @@ namespace Android.App
             {
                 if (viewTypes.TryGetValue(tag, out var t)) return t;
                 var stub = typeof(View).Assembly;
-                t = tag.Contains('.') ? AppAssembly?.GetType(tag) ?? stub.GetTypes().FirstOrDefault(x => string.Equals(x.FullName, tag, StringComparison.OrdinalIgnoreCase))
+                t = tag.Contains('.') ? AppAssembly.GetType(tag) ?? stub.GetTypes().FirstOrDefault(x => string.Equals(x.FullName, tag, StringComparison.OrdinalIgnoreCase))
                     : stub.GetType("Android.Widget." + tag) ?? stub.GetType("Android.Views." + tag);
                 return viewTypes[tag] = t != null && typeof(View).IsAssignableFrom(t) && !t.IsAbstract ? t : null;
             }
@@ -404,13 +391,11 @@ namespace Android.App
         }
 
         public void Quit() => Rt.Stop();
-
         public string Screen() => Rt.RunOnUi(Render);
 
         public string Send(string commandLine)
         {
-            string line = commandLine.Trim();
-            string cmd = line.Split(' ')[0], rest = line.Substring(cmd.Length).Trim();
+            string line = commandLine.Trim(), cmd = line.Split(' ')[0], rest = line.Substring(cmd.Length).Trim();
             if (cmd == "quit") { Quit(); return string.Empty; }
             if (cmd == "wait") Rt.Advance((long)(double.Parse(rest, System.Globalization.CultureInfo.InvariantCulture) * 1000));
             else if (cmd != "screen" && cmd != "") Rt.RunOnUi(() => { Execute(cmd, rest); return 0; });
@@ -423,30 +408,30 @@ namespace Android.App
         static void Execute(string cmd, string rest)
         {
             string[] args = rest.Split(' ', 2, StringSplitOptions.RemoveEmptyEntries);
-            string arg1 = args.ElementAtOrDefault(1)?.Trim();
+            string first = args.FirstOrDefault() ?? "", last = args.LastOrDefault() ?? "";
             switch (cmd)
             {
                 case "tap": case "hold": Tap(Find(rest), cmd == "hold", rest); break;
                 case "type":
-                    if (Find(args[0]) is TextView tv) { tv.RequestFocus(); tv.Text = Unquote(arg1 ?? string.Empty); }
-                    else Rt.Record($"? no text field {args[0]}");
+                    if (Find(first) is TextView tv) { tv.RequestFocus(); tv.Text = Unquote(args.ElementAtOrDefault(1) ?? ""); } else Rt.Record($"? no text field {first}");
                     break;
                 case "item": case "holditem":
-                    if (!(Find(args[0]) is AdapterView list && list.ItemTap(int.Parse(arg1), cmd == "holditem"))) Rt.Record($"? no item {rest}");
+                    if (!(Find(first) is AdapterView list && int.TryParse(last, out int n) && list.ItemTap(n, cmd == "holditem"))) Rt.Record($"? no item {rest}");
                     break;
                 case "date":
-                    if (Find(args[0]) is DatePicker dp) dp.DateTime = DateTime.ParseExact(arg1, "yyyy-MM-dd", null); else Rt.Record($"? no DatePicker {args[0]}");
+                    if ((args.Length > 1 ? Find(first) : Visible(Root).OfType<DatePicker>().FirstOrDefault()) is DatePicker dp) dp.DateTime = DateTime.ParseExact(last, "yyyy-MM-dd", null);
+                    else Rt.Record($"? no DatePicker {rest}");
                     break;
                 case "time":
-                    if (Find(args[0]) is TimePicker tp) { var t = TimeSpan.ParseExact(arg1, "hh\\:mm", null); tp.Set(t.Hours, t.Minutes); } else Rt.Record($"? no TimePicker {args[0]}");
+                    if ((args.Length > 1 ? Find(first) : Visible(Root).OfType<TimePicker>().FirstOrDefault()) is TimePicker tp) { var t = TimeSpan.ParseExact(last, "hh\\:mm", null); tp.Set(t.Hours, t.Minutes); }
+                    else Rt.Record($"? no TimePicker {rest}");
                     break;
                 case "tab":
-                    var host = Visible(Root).OfType<TabHost>().FirstOrDefault(h => h.Tags.Contains(rest));
-                    if (host != null) host.SetCurrentTabByTag(rest); else Rt.Record($"? no tab {rest}");
+                    if (Visible(Root).OfType<TabHost>().FirstOrDefault(h => h.Tags.Contains(rest)) is TabHost host) host.SetCurrentTabByTag(rest); else Rt.Record($"? no tab {rest}");
                     break;
                 case "back": Back(); break;
                 case "push": Rt.Push(Regex.Matches(rest, "(\\w+)=(\"[^\"]*\"|\\S*)").ToDictionary(m => m.Groups[1].Value, m => Unquote(m.Groups[2].Value))); break;
-                case "open": Rt.Open(int.Parse(rest)); break;
+                case "open": Rt.Open(int.TryParse(rest, out int note) ? note : 0); break;
                 case "grant": case "deny": Rt.Answer(cmd == "grant"); break;
                 case "offline": case "online": Rt.Online = cmd == "online"; Rt.Record("network " + cmd); break;
                 default: Rt.Record($"? unknown command {cmd}"); break;
@@ -454,18 +439,14 @@ namespace Android.App
         }
 
         static string Unquote(string s) => s.Length >= 2 && s[0] == '"' && s[^1] == '"' ? s[1..^1] : s;
-
         static Dialog TopDialog => Rt.Dialogs.LastOrDefault(d => d.Owner == null || RootOf(d.Owner) == Rt.Top);
-        static Activity RootOf(Activity a) { while (a.Parent != null) a = a.Parent; return a; }
+        static Activity RootOf(Activity a) => a.Parent == null ? a : RootOf(a.Parent);
         static View Root => TopDialog?.Window.DecorView ?? Rt.Top?.Window.DecorView;
 
-        static IEnumerable<View> Visible(View v)
-        {
-            if (v == null || v.Visibility != ViewStates.Visible) yield break;
-            yield return v;
-            if (v is ViewGroup g) foreach (var c in g.Kids.ToList()) foreach (var x in Visible(c)) yield return x;
-        }
+        static IEnumerable<View> Visible(View v) => v == null || v.Visibility != ViewStates.Visible ? Enumerable.Empty<View>()
+            : new[] { v }.Concat(v is ViewGroup g ? g.Kids.ToList().SelectMany(Visible) : Enumerable.Empty<View>());
 
+        // ID, LIST[N], LIST[N].ID, or a text ("quoted" or not: exact, then ignoring case, then contained).
         static View Find(string spec)
         {
             var views = Visible(Root).ToList();
@@ -477,9 +458,8 @@ namespace Android.App
             }
             string text = Unquote(spec);
             var texts = views.OfType<TextView>();
-            return (text == spec ? views.FirstOrDefault(v => Rt.IdName(v.Id) == spec) : null)
-                ?? texts.FirstOrDefault(v => v.Text == text) ?? texts.FirstOrDefault(v => string.Equals(v.Text, text, StringComparison.OrdinalIgnoreCase))
-                ?? texts.FirstOrDefault(v => v.Text.Contains(text, StringComparison.OrdinalIgnoreCase));
+            return (text == spec ? views.FirstOrDefault(v => Rt.IdName(v.Id) == spec) : null) ?? texts.FirstOrDefault(v => v.Text == text)
+                ?? texts.FirstOrDefault(v => string.Equals(v.Text, text, StringComparison.OrdinalIgnoreCase)) ?? texts.FirstOrDefault(v => v.Text.Contains(text, StringComparison.OrdinalIgnoreCase));
         }
 
         // As a finger would: the view or the nearest ancestor that takes the click; a list row goes to the list.
@@ -488,17 +468,16 @@ namespace Android.App
             for (var v = view; v != null; v = v.parent)
             {
                 if (v.parent is AdapterView list) { if (!list.ItemTap(list.children.IndexOf(v), hold)) break; return; }
-                if (hold ? v.HasLongClick : v.HasClick || v is CompoundButton || v is EditText)
-                {
-                    if (!v.Enabled) Rt.Record($"? {spec} is disabled");
-                    else if (hold) v.PerformLongClick();
-                    else { if (v is EditText) v.RequestFocus(); v.PerformClick(); }
-                    return;
-                }
+                if (!(hold ? v.HasLongClick : v.HasClick || v is CompoundButton || v is EditText)) continue;
+                if (!v.Enabled) Rt.Record($"? {spec} is disabled");
+                else if (hold) v.PerformLongClick();
+                else { if (v is EditText) v.RequestFocus(); v.PerformClick(); }
+                return;
             }
             Rt.Record(view == null ? $"? no view {spec}" : $"? nothing to {(hold ? "hold" : "tap")} at {spec}");
         }
 
+        // Back goes to the top dialog, the permission dialog, or else the innermost shown activity (tab, group child).
         static void Back()
         {
             var d = TopDialog;
@@ -517,41 +496,37 @@ namespace Android.App
             var lines = new List<string>();
             var d = TopDialog;
             if (Rt.Top == null) lines.Add("(no activity: the app is closed)");
-            else if (d != null) { lines.Add($"== dialog {(d.Fragment?.GetType() ?? d.GetType()).Name} over {Rt.Top.GetType().Name} =="); Walk(d.Window.DecorView, lines); }
-            else Walk(Rt.Top.Window.DecorView, lines);
+            else if (d != null) { lines.Add($"== dialog {(d.Fragment?.GetType() ?? d.GetType()).Name} over {Rt.Top.GetType().Name} =="); Walk(d.Window.DecorView, lines, false); }
+            else Walk(Rt.Top.Window.DecorView, lines, false);
             if (Rt.Pending is var (_, perms, _)) lines.Add($"permission request {string.Join(", ", perms)}: grant | deny");
             lines.AddRange(Rt.TakeEvents());
             return string.Join("\n", lines) + "\n";
         }
 
-        static void Walk(View v, List<string> lines)
+        // Each visible view with an id or text; in list rows only what shows something or takes a tap.
+        static void Walk(View v, List<string> lines, bool inRow)
         {
             if (v.Visibility != ViewStates.Visible) return;
             if (v is DecorView dv && dv.Window.Owner is Activity a) lines.Add($"== {a.GetType().Name} ==");
             if (v is TabHost th) lines.Add("TabHost " + string.Join(" ", th.Tags.Select(t => t == th.CurrentTabTag ? $"[{t}]" : t)));
+            string text = Text(v);
+            bool shows = !string.IsNullOrEmpty(text) || (v is ImageView iv && iv.Image != null) || v.HasClick || v.HasLongClick;
             if (v is AdapterView list)
             {
                 lines.Add(Line(v) + $" ({list.ChildCount} rows)");
                 for (int i = 0; i < list.ChildCount; i++)
                 {
                     var row = new List<string>();
-                    Walk(list.GetChildAt(i), row);
+                    Walk(list.GetChildAt(i), row, true);
                     lines.Add($"{Rt.IdName(v.Id)}[{i}]: {string.Join(" | ", row)}");
                 }
                 return;
             }
-            string text = Text(v);
-            if ((v.Id != View.NoId && v.Id >> 24 != 1) || !string.IsNullOrEmpty(text)) lines.Add(Line(v));
-            if (v is ViewGroup g) foreach (var c in g.Kids.ToList()) Walk(c, lines);
+            if (inRow ? shows : (v.Id != View.NoId && v.Id >> 24 != 1) || !string.IsNullOrEmpty(text)) lines.Add(Line(v));
+            if (v is ViewGroup g) foreach (var c in g.Kids.ToList()) Walk(c, lines, inRow);
         }
 
-        static string Text(View v) => v switch
-        {
-            TextView t => t.Text,
-            DatePicker p => p.DateTime.ToString("yyyy-MM-dd"),
-            TimePicker p => $"{p.Hour:00}:{p.Minute:00}",
-            _ => null
-        };
+        static string Text(View v) => v switch { TextView t => t.Text, DatePicker p => p.DateTime.ToString("yyyy-MM-dd"), TimePicker p => $"{p.hour:00}:{p.minute:00}", _ => null };
 
         static string Line(View v)
         {

@@ -67,10 +67,8 @@ namespace Square.Picasso
 
     public class Picasso : Java.Lang.Object
     {
-        static readonly Picasso instance = new Picasso();
-        public static Picasso Get() => instance;
+        public static Picasso Get() => new Picasso();
         public RequestCreator Load(Java.IO.File file) => new RequestCreator(file.Path);
-        public RequestCreator Load(string path) => new RequestCreator(path);
     }
 
     // Delivered on the UI thread after the current work, as Picasso does for a load that is not in memory.
@@ -81,8 +79,6 @@ namespace Square.Picasso
         readonly List<ITransformation> transforms = new List<ITransformation>();
         internal RequestCreator(string path) { this.path = path; }
         public RequestCreator CenterCrop() => this;
-        public RequestCreator CenterInside() => this;
-        public RequestCreator Fit() => this;
         public RequestCreator Resize(int targetWidth, int targetHeight) { width = targetWidth; height = targetHeight; return this; }
         public RequestCreator Transform(ITransformation transformation) { transforms.Add(transformation); return this; }
         public void Into(ImageView target) => Into(target, null, null);

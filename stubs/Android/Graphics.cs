@@ -1,5 +1,4 @@
 // Stand-in for Mono.Android's Android.Graphics and Android.Graphics.Drawables: colors, bitmaps by size, typefaces by name.
-using System;
 using System.IO;
 
 namespace Android.Graphics
@@ -8,42 +7,31 @@ namespace Android.Graphics
     {
         readonly int argb;
         public Color(int argb) { this.argb = argb; }
-        public Color(int r, int g, int b) : this(r, g, b, 255) { }
-        public Color(int r, int g, int b, int a) { argb = (a & 255) << 24 | (r & 255) << 16 | (g & 255) << 8 | (b & 255); }
         public byte A => (byte)(argb >> 24);
         public byte R => (byte)(argb >> 16);
         public byte G => (byte)(argb >> 8);
         public byte B => (byte)argb;
-        public int ToArgb() => argb;
         public static implicit operator int(Color color) => color.argb;
-        public static Color Argb(int alpha, int red, int green, int blue) => new Color(red, green, blue, alpha);
-        public static Color ParseColor(string colorString) => new Color(unchecked((int)Convert.ToUInt32((colorString.Length == 7 ? "ff" : "") + colorString.TrimStart('#'), 16)));
         public static Color Transparent => new Color(0);
-        public static Color White => new Color(-1);
         public static Color Black => new Color(unchecked((int)0xff000000));
         public override string ToString() => $"#{argb:x8}";
     }
 
-    public enum TypefaceStyle { Normal = 0, Bold = 1, Italic = 2, BoldItalic = 3 }
+    public enum TypefaceStyle { Normal = 0, Bold = 1 }
 
     public class Typeface : Java.Lang.Object
     {
-        public string Family { get; private set; }
-        public TypefaceStyle Style { get; private set; }
-        public static Typeface Create(string familyName, TypefaceStyle style) => new Typeface { Family = familyName, Style = style };
-        public static Typeface Create(Typeface family, TypefaceStyle style) => new Typeface { Family = family?.Family, Style = style };
-        public static readonly Typeface Default = Create("sans-serif", TypefaceStyle.Normal);
+        public static Typeface Create(string familyName, TypefaceStyle style) => new Typeface();
     }
 
     public class Bitmap : Java.Lang.Object
     {
-        public sealed class Config : Java.Lang.Object { public static readonly Config Argb8888 = new Config(), Rgb565 = new Config(); }
+        public sealed class Config : Java.Lang.Object { public static readonly Config Argb8888 = new Config(); }
         public int Width { get; private set; }
         public int Height { get; private set; }
-        public bool IsRecycled { get; private set; }
         public static Bitmap CreateBitmap(int width, int height, Config config) => new Bitmap { Width = width, Height = height };
         public static Bitmap CreateScaledBitmap(Bitmap src, int dstWidth, int dstHeight, bool filter) => CreateBitmap(dstWidth, dstHeight, Config.Argb8888);
-        public void Recycle() => IsRecycled = true;
+        public void Recycle() { }
     }
 
     public static class BitmapFactory
@@ -62,17 +50,8 @@ namespace Android.Graphics
 
 namespace Android.Graphics.Drawables
 {
-    public class Drawable : Java.Lang.Object
-    {
-        internal string Name;
-    }
-
-    public class ColorDrawable : Drawable
-    {
-        public ColorDrawable(Color color) { Color = color; Name = color.ToString(); }
-        public Color Color { get; }
-    }
-
+    public class Drawable : Java.Lang.Object { internal string Name; }
+    public class ColorDrawable : Drawable { public ColorDrawable(Color color) { Name = color.ToString(); } }
     public class PaintDrawable : ColorDrawable
     {
         public PaintDrawable(Color color) : base(color) { }
