@@ -55,6 +55,7 @@ namespace Android.App
         internal int requestCode = -1;
         internal Result resultCode = Result.Canceled;
         internal Intent resultData;
+        readonly int gen = Rt.Generation;
 
         public Activity() { Window = new Window(this, this); }
         public Intent Intent { get; set; }
@@ -114,7 +115,7 @@ namespace Android.App
         public virtual void FinishFromChild(Activity child) => Finish();
         public void Finish() { if (Parent != null) Parent.FinishFromChild(this); else Rt.Finish(this); }
         public void OverridePendingTransition(int enterAnim, int exitAnim) { }
-        public void RunOnUiThread(Action action) { if (Rt.OnUiThread) action(); else Rt.Post(action); }
+        public void RunOnUiThread(Action action) { if (Rt.OnUiThread) action(); else if (gen == Rt.Generation) Rt.Post(action); }
 
         public Permission CheckSelfPermission(string permission) => Rt.State.Granted.Contains(permission) ? Permission.Granted : Permission.Denied;
         public bool ShouldShowRequestPermissionRationale(string permission) => !Rt.State.Granted.Contains(permission) && Rt.State.Denied.GetValueOrDefault(permission) == 1;

@@ -66,6 +66,7 @@ namespace Android.App
 
         static long Now => clock.ElapsedMilliseconds + offset;
         internal static bool OnUiThread => Thread.CurrentThread == ui;
+        internal static int Generation => generation;
         internal static void Post(Action action) { lock (gate) { queue.Enqueue(action); lastWork = clock.ElapsedMilliseconds; Monitor.PulseAll(gate); } }
         internal static void PostDelayed(Action action, long ms) { lock (gate) { delayed.Add((Now + ms, action)); Monitor.PulseAll(gate); } }
         internal static void Advance(long ms) { lock (gate) { offset += ms; Monitor.PulseAll(gate); } }
@@ -73,12 +74,14 @@ namespace Android.App
         static void Op(int d) { lock (gate) { asyncOps += d; lastWork = clock.ElapsedMilliseconds; Monitor.PulseAll(gate); } }
 
         // Every await of app code started on the UI thread resumes there; async void methods are counted as pending work.
+        // Work of an earlier boot (a killed process) is dropped.
         class UiContext : SynchronizationContext
         {
-            public override void Post(SendOrPostCallback d, object state) => Rt.Post(() => d(state));
+            readonly int gen = generation;
+            public override void Post(SendOrPostCallback d, object state) { if (gen == generation) Rt.Post(() => d(state)); }
             public override void Send(SendOrPostCallback d, object state) => RunOnUi(() => { d(state); return 0; });
-            public override void OperationStarted() => Op(1);
-            public override void OperationCompleted() => Op(-1);
+            public override void OperationStarted() { if (gen == generation) Op(1); }
+            public override void OperationCompleted() { if (gen == generation) Op(-1); }
             public override SynchronizationContext CreateCopy() => this;
         }
 
@@ -145,6 +148,8 @@ namespace Android.App
         {
             AppAssembly = app;
             DataDir = dataDir;
+            lock (names) names.Clear();
+            values = null;
             Directory.CreateDirectory(dataDir);
             string statePath = Path.Combine(dataDir, "device.json");
             bool fresh = !File.Exists(statePath);
@@ -393,11 +398,19 @@ namespace Android.App
         public void Quit() => Rt.Stop();
         public string Screen() => Rt.RunOnUi(Render);
 
+        // Runs app code on the UI thread (e.g. a test placing a component on the top activity), then waits for idle.
+        public string Run(Action action)
+        {
+            Rt.RunOnUi(() => { action(); return 0; });
+            Rt.WaitIdle();
+            return Screen();
+        }
+
         public string Send(string commandLine)
         {
             string line = commandLine.Trim(), cmd = line.Split(' ')[0], rest = line.Substring(cmd.Length).Trim();
             if (cmd == "quit") { Quit(); return string.Empty; }
-            if (cmd == "wait") Rt.Advance((long)(double.Parse(rest, System.Globalization.CultureInfo.InvariantCulture) * 1000));
+            if (cmd == "wait") Rt.Advance(double.TryParse(rest, System.Globalization.NumberStyles.Float, System.Globalization.CultureInfo.InvariantCulture, out double sec) ? (long)(sec * 1000) : 0);
             else if (cmd != "screen" && cmd != "") Rt.RunOnUi(() => { Execute(cmd, rest); return 0; });
             Rt.WaitIdle();
             return Screen();
@@ -419,11 +432,11 @@ namespace Android.App
                     if (!(Find(first) is AdapterView list && int.TryParse(last, out int n) && list.ItemTap(n, cmd == "holditem"))) Rt.Record($"? no item {rest}");
                     break;
                 case "date":
-                    if ((args.Length > 1 ? Find(first) : Visible(Root).OfType<DatePicker>().FirstOrDefault()) is DatePicker dp) dp.DateTime = DateTime.ParseExact(last, "yyyy-MM-dd", null);
+                    if ((args.Length > 1 ? Find(first) : Visible(Root).OfType<DatePicker>().FirstOrDefault()) is DatePicker dp && DateTime.TryParseExact(last, "yyyy-MM-dd", null, 0, out var date)) dp.DateTime = date;
                     else Rt.Record($"? no DatePicker {rest}");
                     break;
                 case "time":
-                    if ((args.Length > 1 ? Find(first) : Visible(Root).OfType<TimePicker>().FirstOrDefault()) is TimePicker tp) { var t = TimeSpan.ParseExact(last, "hh\\:mm", null); tp.Set(t.Hours, t.Minutes); }
+                    if ((args.Length > 1 ? Find(first) : Visible(Root).OfType<TimePicker>().FirstOrDefault()) is TimePicker tp && TimeSpan.TryParseExact(last, "hh\\:mm", null, out var t)) tp.Set(t.Hours, t.Minutes);
                     else Rt.Record($"? no TimePicker {rest}");
                     break;
                 case "tab":
@@ -438,6 +451,7 @@ namespace Android.App
             }
         }
 
+        static bool IsList(View v) => v is AdapterView || v is AndroidX.ViewPager.Widget.ViewPager;
         static string Unquote(string s) => s.Length >= 2 && s[0] == '"' && s[^1] == '"' ? s[1..^1] : s;
         static Dialog TopDialog => Rt.Dialogs.LastOrDefault(d => d.Owner == null || RootOf(d.Owner) == Rt.Top);
         static Activity RootOf(Activity a) => a.Parent == null ? a : RootOf(a.Parent);
@@ -453,7 +467,7 @@ namespace Android.App
             var m = Regex.Match(spec, @"^(\w+)\[(\d+)\](?:\.(\w+))?$");
             if (m.Success)
             {
-                var row = (views.FirstOrDefault(v => v is AdapterView && Rt.IdName(v.Id) == m.Groups[1].Value) as AdapterView)?.GetChildAt(int.Parse(m.Groups[2].Value));
+                var row = (views.FirstOrDefault(v => IsList(v) && Rt.IdName(v.Id) == m.Groups[1].Value) as ViewGroup)?.GetChildAt(int.Parse(m.Groups[2].Value));
                 return m.Groups[3].Success ? Visible(row).FirstOrDefault(v => Rt.IdName(v.Id) == m.Groups[3].Value) : row;
             }
             string text = Unquote(spec);
@@ -503,7 +517,7 @@ namespace Android.App
             return string.Join("\n", lines) + "\n";
         }
 
-        // Each visible view with an id or text; in list rows only what shows something or takes a tap.
+        // Each visible view with an id or text; rows of lists and pages of pagers as LIST[N]: only what shows something or takes a tap.
         static void Walk(View v, List<string> lines, bool inRow)
         {
             if (v.Visibility != ViewStates.Visible) return;
@@ -511,8 +525,9 @@ namespace Android.App
             if (v is TabHost th) lines.Add("TabHost " + string.Join(" ", th.Tags.Select(t => t == th.CurrentTabTag ? $"[{t}]" : t)));
             string text = Text(v);
             bool shows = !string.IsNullOrEmpty(text) || (v is ImageView iv && iv.Image != null) || v.HasClick || v.HasLongClick;
-            if (v is AdapterView list)
+            if (IsList(v))
             {
+                var list = (ViewGroup)v;
                 lines.Add(Line(v) + $" ({list.ChildCount} rows)");
                 for (int i = 0; i < list.ChildCount; i++)
                 {

@@ -49,13 +49,7 @@ namespace Java.Lang
         public static explicit operator int(Integer value) => value.value;
     }
 
-    public sealed class Boolean : Number
-    {
-        internal readonly bool value;
-        public Boolean(bool value) { this.value = value; }
-        protected override IConvertible Value => value;
-        public static readonly Boolean True = new Boolean(true), False = new Boolean(false);
-    }
+    public sealed class Boolean : Object { public static readonly Boolean True = new Boolean(), False = new Boolean(); }
 
     public class Exception : System.Exception
     {
