@@ -50,9 +50,9 @@ namespace DeliveryMobile
         public void RaiseEventReceiveAuthConfirmCode(string code) => OnReceiveAuthConfirmCode?.Invoke(code);
 
         // смена корзины или клиента - пересчет подарков
-        public void RaiseEventChangeBasket() => CalculateOrderLoyalityAsync();
+        public async void RaiseEventChangeBasket() => await CalculateOrderLoyalityAsync();
 
-        public void RaiseEventChangeAuth() => CalculateOrderLoyalityAsync();
+        public async void RaiseEventChangeAuth() => await CalculateOrderLoyalityAsync();
 
         // рекламные уведомления - подписка на тему новостей
         public void RaiseEventChangeProfile()

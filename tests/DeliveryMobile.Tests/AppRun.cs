@@ -26,7 +26,7 @@ namespace DeliveryMobile.Tests
 
         public string Boot() => (Device = Device.Boot(typeof(StartForm).Assembly, DataDir)).Screen();
 
-        public string Send(params string[] commands) => commands.Select(c => Device.Send(c)).Last();
+        public string Send(params string[] commands) => commands.Select(c => Device.Send(c)).ToList().Last();
 
         public HttpClient Http => new HttpClient { BaseAddress = new Uri(Server.Urls.First()) };
 

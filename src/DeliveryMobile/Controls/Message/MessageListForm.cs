@@ -312,8 +312,8 @@ namespace DeliveryMobile
             if (requestCode != RequestPostNotificationsId) { return; }
             if ((grantResults != null) && (grantResults.Length > 0) && (grantResults[0] != Permission.Granted))
             {
-                Overload.SetHidden(this.vPermission);
                 await UpdateShouldReceivePromoActionsInfoDisableAsync();
+                Overload.SetHidden(this.vPermission);
                 return;
             }
         }
