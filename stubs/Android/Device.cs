@@ -35,7 +35,7 @@ namespace Android.App
 
     static class Rt
     {
-        internal static string DataDir = ".";
+        internal static string DataDir = ".", FirstScreen;
         internal static Assembly AppAssembly;
         internal static bool Online = true;
         internal static ClipData Clip;
@@ -168,7 +168,8 @@ namespace Android.App
                 Application.Context = application;
                 application.OnCreate();
                 var main = app.GetTypes().First(t => typeof(Activity).IsAssignableFrom(t) && Attr(t)?.MainLauncher == true);
-                StartActivity(null, new Intent(application, main) { Action = Intent.ActionMain }, -1);
+                Launch(null, new Intent(application, main) { Action = Intent.ActionMain }, -1);
+                FirstScreen = Device.Render();
                 if (fresh) Post(() => Service()?.OnNewToken(Token()));
             });
         }
@@ -385,6 +386,8 @@ namespace Android.App
     {
         public static Device Current { get; private set; }
         public Activity Top => Rt.Top;
+        // the launcher's first frame, before its background work (the splash)
+        public string FirstScreen => Rt.FirstScreen;
 
         public static Device Boot(Assembly app, string dataDir)
         {
@@ -505,7 +508,7 @@ namespace Android.App
         #endregion
         #region Screen
 
-        static string Render()
+        internal static string Render()
         {
             var lines = new List<string>();
             var d = TopDialog;

@@ -11,7 +11,7 @@ string dataDir = Environment.GetEnvironmentVariable("DM_DATA_DIR") ?? Path.Combi
 try
 {
     var device = Device.Boot(typeof(DeliveryMobile.StartForm).Assembly, dataDir);
-    Console.Write(device.Screen());
+    Console.Write(device.FirstScreen + device.Screen());
     for (string line; (line = Console.ReadLine()) != null && line.Trim() != "quit";)
     {
         Console.WriteLine("> " + line.Trim());

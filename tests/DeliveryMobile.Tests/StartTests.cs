@@ -13,14 +13,15 @@ namespace DeliveryMobile.Tests
         public void NewInstallAsksRegionThenShowsMenu()
         {
             using var app = new AppRun();
-            string screen = app.Device.Screen();
-            Assert.Contains("Выберите регион", screen);
-            screen = app.Send("tap \"Санкт-Петербург\"");
-            screen = app.Send("wait 3");
+            Assert.Contains("lblDescription TextView \"Загрузка меню\"", app.Device.FirstScreen);
+            Assert.Contains("lblVersion TextView \"Версия 1.650\"", app.Device.FirstScreen);
+            Assert.Contains("Выберите регион", app.Device.Screen());
+            string screen = app.Send("tap \"Санкт-Петербург\"", "wait 3");
             Assert.Contains("== TabHostForm ==", screen);
             Assert.Contains("ПИЦЦА", screen);
             Assert.Equal("Санкт-Петербург", AppSettings.Region);
             Assert.Equal("+74951234567", AppSettings.OrganizationPhone);
+            Assert.Contains("== TabHostForm ==", app.Boot());
         }
 
         // Job 1: LoadBackgroundDataAsync stops on a dead server, a locked config, a required / recommended update; welcome line
