@@ -37,6 +37,16 @@ namespace DeliveryMobile.Tests
             Assert.Contains("== MenuActivityGroup ==", app.Send("tap \"OK\""));
         }
 
+        // Job 4: a region with one restaurant open to booking presets it and locks the chooser
+        [Fact]
+        public void OneRestaurantRegionPresetsIt()
+        {
+            using var app = new AppRun();
+            string screen = app.Send("tap \"Санкт-Петербург\"", "tab more", "tap \"Забронировать стол\"");
+            Assert.Contains("btnTerminal RelativeLayout disabled\nlblTerminalName TextView \"Санкт-Петербург, Невский пр., 40\"\n", screen);
+            Assert.DoesNotContain("lblTerminalDetail", screen);
+        }
+
         // Rule: rounding of booking times (step > 0 up, step < 0 down)
         [Theory]
         [InlineData("10:03:00", 5, "10:05:00")]

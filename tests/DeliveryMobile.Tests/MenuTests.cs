@@ -85,7 +85,7 @@ namespace DeliveryMobile.Tests
             Assert.Equal(new[] { "Тирамису" }, DatabaseHelper.GetProductExListByGroup(Group("drinks"), OrderTypeEnum.SelfService).Select(p => p.Product.Name));
             Assert.Equal(2, DatabaseHelper.GetProductExListByGroup(Group("drinks"), OrderTypeEnum.Delivery).Count);
             var stop = DatabaseHelper.GetStopListByTerminal(AppSettings.TerminalIdActiveList);
-            Assert.Equal(2, stop.Count);
+            Assert.Equal(3, stop.Count);
             Assert.All(stop, s => Assert.Equal(DatabaseHelper.GetProduct("0203").Id, s.ProductId));
         }
 

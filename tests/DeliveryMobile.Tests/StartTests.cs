@@ -94,7 +94,7 @@ namespace DeliveryMobile.Tests
         {
             using var app = new AppRun();
             app.Send("tap \"Москва и область\"");
-            Assert.Equal(2, AppSettings.TerminalIdActiveList.Count);
+            Assert.Equal(3, AppSettings.TerminalIdActiveList.Count);
             var store = Store(app);
             store["Revision"]["DeliveryIntervalList"] = 7;
             store["Revision"]["TerminalList"] = 8;
@@ -109,8 +109,8 @@ namespace DeliveryMobile.Tests
             Assert.Equal(21, intervals.Count);
             Assert.Equal(7, AppSettings.RevisionClient[RevisionType.DeliveryIntervalList]);
             Assert.Equal(8, AppSettings.RevisionClient[RevisionType.TerminalList]);
-            Assert.Equal(new[] { "Ресторан на Тверской" }, DatabaseHelper.GetTerminalList("Москва и область", Guid.Empty).Select(t => t.Name));
-            Assert.Single(AppSettings.TerminalIdActiveList);
+            Assert.Equal(new[] { "Ресторан на Тверской", "Ресторан на Арбате" }, DatabaseHelper.GetTerminalList("Москва и область", Guid.Empty).Select(t => t.Name));
+            Assert.Equal(2, AppSettings.TerminalIdActiveList.Count);
             Assert.Equal("+74950000000", AppSettings.OrganizationPhone);
             Assert.Equal(3, DatabaseHelper.GetCityList().Count);
             Assert.Equal(2, JArray.Parse(File.ReadAllText(Path.Combine(app.DataDir, "db", "action.json"))).Count);
