@@ -179,7 +179,6 @@ public static class ApiDeliveryWorker
 
         public class CheckinResultInfo
         {
-            public decimal OrderSum { get; set; }
             public LoyaltyResultInfo LoyaltyResult { get; set; }
         }
 

@@ -396,7 +396,7 @@ namespace DeliveryServer
             var answer = new JsonObject
             {
                 ["ErrorCode"] = "None",
-                ["CheckinResult"] = new JsonObject { ["OrderSum"] = sum, ["LoyaltyResult"] = new JsonObject { ["ProgramResults"] = programs } }
+                ["CheckinResult"] = new JsonObject { ["LoyaltyResult"] = new JsonObject { ["ProgramResults"] = programs } }
             };
             A("Checkins").Add(new JsonObject { ["CustomerId"] = S(r["CustomerId"]), ["Phone"] = S(r["Phone"]), ["Date"] = DateTime.Now.ToString("s"), ["Result"] = answer.DeepClone() });
             return answer;
