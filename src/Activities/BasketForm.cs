@@ -1,3 +1,4 @@
+using System.Collections.Generic;
 using System.Threading.Tasks;
 
 namespace DeliveryMobile
@@ -6,14 +7,15 @@ namespace DeliveryMobile
     {
         #region Methods
 
-        // товар в корзину: одинаковые позиции складываются
-        public static async Task AddBasketAsync(Product product, int count)
+        // товар в корзину: позиции с одинаковым выбором модификаторов складываются
+        public static async Task AddBasketAsync(Product product, int count, List<ModifierEx> modifierList = null)
         {
-            var modifierList = await ProductForm.GetModifierExListAsync(product.Id);
+            modifierList = modifierList ?? await ProductForm.GetModifierExListAsync(product.Id);
             product.PriceByTerminalUpdate();
 
+            var choice = UtilShared.Serialized(modifierList.ConvertAll(m => m.AmountList));
             var basketList = DatabaseHelper.GetBasketList();
-            var basket = basketList.Find(b => b.ProductId == product.Id);
+            var basket = basketList.Find(b => b.ProductId == product.Id && UtilShared.Serialized(b.ModifierList?.ConvertAll(m => m.AmountList)) == choice);
             if (basket == null)
             {
                 basket = new Basket { ProductId = product.Id, ProductCode = product.Code, Name = product.Name, Price = product.PriceByTerminalCalc, ModifierList = modifierList };

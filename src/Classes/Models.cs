@@ -222,6 +222,8 @@ namespace DeliveryMobile
         public Modifier Modifier { get; set; }
         public Dictionary<Guid, int> AmountList { get; set; } = new Dictionary<Guid, int>();
         public int Amount => AmountList.Values.Sum();
+        public decimal Sum => Modifier?.ItemList?.Sum(i => i.Price * AmountList.GetValueOrDefault(i.Id)) ?? 0;
+        public double Weight => Modifier?.ItemList?.Sum(i => i.Weight * AmountList.GetValueOrDefault(i.Id)) ?? 0;
     }
 
     public class Product
@@ -259,7 +261,8 @@ namespace DeliveryMobile
         public string Key => Id.ToString();
 
         // вес с модификаторами по умолчанию, например "350 г"
-        public string WeightWithModifier => string.Format("{0:0.##} {1}", Weight + (ModifierList?.SelectMany(m => m.ItemList ?? new List<ModifierItem>()).Sum(i => i.Weight * i.DefaultAmount) ?? 0), MeasureUnit).Trim();
+        public string WeightWithModifier => WeightWith(ModifierList?.SelectMany(m => m.ItemList ?? new List<ModifierItem>()).Sum(i => i.Weight * i.DefaultAmount) ?? 0);
+        public string WeightWith(double modifierWeight) => string.Format("{0:0.##} {1}", Weight + modifierWeight, MeasureUnit).Trim();
 
         // цена в ресторанах выбранного региона: наименьшая из указанных, иначе базовая
         public void PriceByTerminalUpdate()
@@ -302,7 +305,6 @@ namespace DeliveryMobile
         public decimal Price { get; set; }
         public int Count { get; set; }
         public List<ModifierEx> ModifierList { get; set; }
-        public decimal Sum => (Price + (ModifierList?.Sum(m => m.Modifier?.ItemList?.Sum(i => i.Price * m.AmountList.GetValueOrDefault(i.Id)) ?? 0) ?? 0)) * Count;
     }
 
     // результат расчета лояльности корзины

@@ -33,13 +33,40 @@ namespace DeliveryMobile.Tests
             Assert.Contains("== ProductPageForm ==", screen);
             Assert.Contains("lblName TextView \"Сет «Токио»\"", screen);
             Assert.Contains("lblMessage TextView \"Необходимо выбрать: Соус\"", screen);
-            screen = app.Send("back", "back");
+            Assert.DoesNotContain("btnBasket", screen);
+            screen = app.Send("tap \"Спайси\"");
+            Assert.Contains("Button \"Спайси +30 ₽ × 1\"", screen);
+            Assert.Contains("lblPrice TextView \"1 320 ₽\"", screen);
+            Assert.DoesNotContain("lblMessage", screen);
+            screen = app.Send("tap btnBasket");
+            Assert.Contains("toast \"Сет «Токио» добавлен в корзину\"", screen);
+            var set = DatabaseHelper.GetBasketList().Single(b => b.ProductCode == "0202");
+            Assert.Equal(new[] { 0, 1, 0 }, set.ModifierList.Single().AmountList.Values);
+            screen = app.Send("back");
             Assert.Contains("== GroupListActivityGroup ==", screen);
             Assert.DoesNotContain("ProductListForm", screen);
 
             screen = app.Send("tap btnAction");
             Assert.Contains("btnBack Button \"АКЦИИ\"", screen);
             Assert.Contains("Комбо: Маргарита + Филадельфия", screen);
+        }
+
+        // Rule: a choice within the item's and the group's MaxAmount (in a group of one it replaces the other); the same choice adds to its row
+        [Fact]
+        public void ModifierChoiceAndBasketRows()
+        {
+            using var app = Moscow();
+            string screen = app.Send("tap \"Пицца\"", "item lvProduct 0");
+            Assert.Contains("Button \"30 см × 1\"", screen);
+            screen = app.Send("tap \"40 см\"");
+            Assert.Contains("Button \"30 см\"\nButton \"40 см +200 ₽ × 1\"", screen);
+            Assert.Contains("lblWeight TextView \"700 г\"\nlblPrice TextView \"690 ₽\"", screen);
+            app.Send("tap btnBasket", "item lvProduct 1", "tap \"Сыр моцарелла\"", "tap \"Сыр моцарелла\"");
+            screen = app.Send("tap \"Сыр моцарелла\"");
+            Assert.Contains("Button \"Сыр моцарелла +60 ₽\"", screen);
+            app.Send("tap \"Сыр моцарелла\"", "tap \"Сыр моцарелла\"", "tap btnBasket", "tap lvProduct[1].btnPrice", "item lvProduct 1", "tap btnBasket");
+            var rows = DatabaseHelper.GetBasketList().Select(b => (b.Name, b.Count, string.Join(",", b.ModifierList.Single().AmountList.Values))).ToList();
+            Assert.Equal(new[] { ("Маргарита", 1, "0,1"), ("Пепперони", 1, "2,0"), ("Пепперони", 2, "0,0") }, rows);
         }
 
         // Job 3: gifts of the basket's loyalty result under the program's name
