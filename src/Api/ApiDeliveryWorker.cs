@@ -304,7 +304,7 @@ public static class ApiDeliveryWorker
 
             public static Task<DeliveryResponse> UpdatePushTokenAsync(string pushToken, string phone, Guid? customerId)
             {
-                return SendAsync<DeliveryResponse>("api/pushtoken", new { Token = pushToken, Phone = phone, CustomerId = customerId, Platform = "android" });
+                return SendAsync<DeliveryResponse>("api/pushtoken", new { Token = pushToken, Phone = phone, CustomerId = customerId });
             }
         }
     }

@@ -114,7 +114,6 @@ namespace DeliveryMobile
             public static void UpdateCashAccessToken(string accessToken, string refreshToken, long expiresInSeconds)
             {
                 Set("AccessToken", accessToken);
-                Set("RefreshToken", refreshToken);
                 Set("AccessTokenExpire", DateTime.Now.AddSeconds(expiresInSeconds));
             }
         }
@@ -127,8 +126,6 @@ namespace DeliveryMobile
 
         public static string Region { get => Get<string>("Region"); private set => Set("Region", value); }
         public static Guid CityId { get => Get<Guid>("CityId"); private set => Set("CityId", value); }
-        public static string CityName { get => Get<string>("CityName"); private set => Set("CityName", value); }
-        public static string CityAlias { get => Get<string>("CityAlias"); private set => Set("CityAlias", value); }
         public static Guid DepartmentIdActive { get => Get<Guid>("DepartmentIdActive"); private set => Set("DepartmentIdActive", value); }
         public static bool IsRegionMulty { get => Get<bool>("IsRegionMulty"); set => Set("IsRegionMulty", value); }
         public static bool IsCityMulty { get => Get<bool>("IsCityMulty"); set => Set("IsCityMulty", value); }
@@ -156,8 +153,6 @@ namespace DeliveryMobile
         public static void UpdateCity(Guid id, string name, string alias)
         {
             CityId = id;
-            CityName = name;
-            CityAlias = alias;
         }
 
         public static Task UpdateDepartmentAsync(Guid departmentId)

@@ -360,13 +360,6 @@ namespace DeliveryMobile
         public string Status { get; set; }
     }
 
-    public class HistoryItem
-    {
-        public string Name { get; set; }
-        public int Amount { get; set; }
-        public decimal Sum { get; set; }
-    }
-
     public class History
     {
         public Guid Id { get; set; }
@@ -374,8 +367,6 @@ namespace DeliveryMobile
         public DateTime Date { get; set; }
         public decimal Sum { get; set; }
         public bool IsSelfService { get; set; }
-        public string Address { get; set; }
-        public List<HistoryItem> ItemList { get; set; }
         public ApiDeliveryWorker.State State { get; set; }
         public string Status { get; set; }
         public OrderInfo OrderInfo { get; set; }

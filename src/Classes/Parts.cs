@@ -61,7 +61,11 @@ namespace DeliveryMobile
 
         public Bitmap Transform(Bitmap source)
         {
+            // скругленный прямоугольник, залитый исходным изображением
             var output = Bitmap.CreateBitmap(source.Width, source.Height, Bitmap.Config.Argb8888);
+            var paint = new Paint { AntiAlias = true };
+            paint.SetShader(new BitmapShader(source, Shader.TileMode.Clamp, Shader.TileMode.Clamp));
+            new Canvas(output).DrawRoundRect(new RectF(0, 0, source.Width, source.Height), radius, radius, paint);
             source.Recycle();
             return output;
         }

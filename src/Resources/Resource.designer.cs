@@ -5,7 +5,6 @@ namespace DeliveryMobile
     {
         public partial class Animation
         {
-            // first-commit screens
             public const int anim_form_left_out = 0x7f010001;
             public const int left_to_right = 0x7f010002;
             public const int logo_in_center = 0x7f010003;
@@ -15,32 +14,23 @@ namespace DeliveryMobile
             public const int slidein_down = 0x7f010007;
             public const int zoom_exit = 0x7f010008;
             public const int anim_product_list_close = 2130771987;
-            // new screens
-            // new dialogs and adapters
         }
 
         public partial class Color
         {
-            // first-commit screens
             public const int shadow = 0x7f020001;
-            // new screens
-            // new dialogs and adapters
         }
 
         public partial class Dimension
         {
-            // first-commit screens
             public const int ActionImageHeight = 0x7f030001;
             public const int ActionImageWidth = 0x7f030002;
             public const int image_large = 0x7f030003;
             public const int image_largest = 0x7f030004;
-            // new screens
-            // new dialogs and adapters
         }
 
         public partial class Drawable
         {
-            // first-commit screens
             public const int check_button_on = 0x7f040007;
             public const int check_button_off = 0x7f040008;
             public const int action_noimage = 0x7f040001;
@@ -49,13 +39,10 @@ namespace DeliveryMobile
             public const int icon = 0x7f040004;
             public const int logo = 0x7f040005;
             public const int no_photo = 0x7f040006;
-            // new screens
-            // new dialogs and adapters
         }
 
         public partial class Id
         {
-            // first-commit screens
             public const int lblTerminalCaption = 0x7f050066;
             public const int lblTerminalName = 0x7f050067;
             public const int lblTerminalDetail = 0x7f050068;
@@ -174,7 +161,6 @@ namespace DeliveryMobile
             public const int vToast = 0x7f050063;
             public const int viewTopCell = 0x7f050064;
             public const int viewWhiteCell = 0x7f050065;
-            // new screens
             public const int btnAction = 0x7f051001;
             public const int btnBasket = 0x7f051002;
             public const int btnGift = 0x7f051003;
@@ -184,13 +170,11 @@ namespace DeliveryMobile
             public const int lblPrice = 0x7f051007;
             public const int lblStatus = 0x7f051008;
             public const int lblSum = 0x7f051009;
-            // new dialogs and adapters
             public const int lvPicker = 0x7f052001;
         }
 
         public partial class Layout
         {
-            // first-commit screens
             public const int FormBookTable = 0x7f060010;
             public const int ActionCell = 0x7f060001;
             public const int FormProfile = 0x7f060002;
@@ -207,7 +191,6 @@ namespace DeliveryMobile
             public const int list_cell_group = 0x7f06000d;
             public const int news = 0x7f06000e;
             public const int productlist = 0x7f06000f;
-            // new screens
             public const int GroupListActivityGroup = 0x7f061001;
             public const int HistoryForm = 0x7f061002;
             public const int MenuActivityGroup = 0x7f061003;
@@ -216,7 +199,6 @@ namespace DeliveryMobile
             public const int ReviewForm = 0x7f061006;
             public const int TabHostForm = 0x7f061007;
             public const int TerminalListForm = 0x7f061008;
-            // new dialogs and adapters
             public const int PopupPickerViewDialog = 0x7f062001;
             public const int PopupSimpleDialog = 0x7f062002;
             public const int list_cell_message = 0x7f062003;
@@ -224,18 +206,12 @@ namespace DeliveryMobile
 
         public partial class String
         {
-            // first-commit screens
             public const int applicationName = 0x7f070001;
-            // new screens
-            // new dialogs and adapters
         }
 
         public partial class Style
         {
-            // first-commit screens
             public const int Theme_ModalProductDialog = 0x7f080001;
-            // new screens
-            // new dialogs and adapters
         }
     }
 }

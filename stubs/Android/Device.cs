@@ -413,7 +413,13 @@ namespace Android.App
         {
             string line = commandLine.Trim(), cmd = line.Split(' ')[0], rest = line.Substring(cmd.Length).Trim();
             if (cmd == "quit") { Quit(); return string.Empty; }
-            if (cmd == "wait") Rt.Advance(double.TryParse(rest, System.Globalization.NumberStyles.Float, System.Globalization.CultureInfo.InvariantCulture, out double sec) ? (long)(sec * 1000) : 0);
+            if (cmd == "wait")
+            {
+                // the device's clock and real time (app code waiting on Task.Delay) both move on
+                long ms = double.TryParse(rest, System.Globalization.NumberStyles.Float, System.Globalization.CultureInfo.InvariantCulture, out double sec) ? (long)(sec * 1000) : 0;
+                Rt.Advance(ms);
+                Thread.Sleep((int)ms);
+            }
             else if (cmd != "screen" && cmd != "") Rt.RunOnUi(() => { Execute(cmd, rest); return 0; });
             Rt.WaitIdle();
             return Screen();

@@ -1,4 +1,5 @@
-// Stand-in for Mono.Android's Android.Graphics and Android.Graphics.Drawables: colors, bitmaps by size, typefaces by name.
+// Stand-in for Mono.Android's Android.Graphics and Android.Graphics.Drawables: colors, bitmaps by size, typefaces by name;
+// canvas, paint and shader are plain objects that draw nothing (no renderer).
 using System.IO;
 
 namespace Android.Graphics
@@ -32,6 +33,27 @@ namespace Android.Graphics
         public static Bitmap CreateBitmap(int width, int height, Config config) => new Bitmap { Width = width, Height = height };
         public static Bitmap CreateScaledBitmap(Bitmap src, int dstWidth, int dstHeight, bool filter) => CreateBitmap(dstWidth, dstHeight, Config.Argb8888);
         public void Recycle() { }
+    }
+
+    public class Shader : Java.Lang.Object
+    {
+        public sealed class TileMode : Java.Lang.Object { public static readonly TileMode Clamp = new TileMode(); }
+    }
+
+    public class BitmapShader : Shader { public BitmapShader(Bitmap bitmap, TileMode tileX, TileMode tileY) { } }
+
+    public class Paint : Java.Lang.Object
+    {
+        public bool AntiAlias { get; set; }
+        public Shader SetShader(Shader shader) => shader;
+    }
+
+    public class RectF : Java.Lang.Object { public RectF(float left, float top, float right, float bottom) { } }
+
+    public class Canvas : Java.Lang.Object
+    {
+        public Canvas(Bitmap bitmap) { }
+        public void DrawRoundRect(RectF rect, float rx, float ry, Paint paint) { }
     }
 
     public static class BitmapFactory

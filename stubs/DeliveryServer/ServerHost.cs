@@ -239,8 +239,6 @@ namespace DeliveryServer
                 A("PushTokens").Add(row = new JsonObject { ["Token"] = S(r["Token"]) });
             row["Phone"] = Phone(r["Phone"]).Length >= 11 ? "+" + Phone(r["Phone"]) : null;
             row["CustomerId"] = S(r["CustomerId"]);
-            row["Platform"] = S(r["Platform"]);
-            row["Date"] = DateTime.Now.ToString("s");
             return Resp(true, null);
         }
 
@@ -369,8 +367,6 @@ namespace DeliveryServer
                 customer["Card"] = new JsonObject { ["Number"] = card, ["Track"] = S(r["CardTrack"]) ?? card };
             if (referrer != null)
                 customer["ReferrerId"] = S(referrer["Id"]);
-            if (B(r["IsLogin"]))
-                customer["LastLoginDate"] = DateTime.Now.ToString("s");
 
             return new JsonObject { ["CustomerId"] = S(customer["Id"]), ["ErrorCode"] = "NONE", ["WalletBalanceList"] = customer["WalletBalanceList"]?.DeepClone() };
         }

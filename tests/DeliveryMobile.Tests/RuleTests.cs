@@ -55,7 +55,7 @@ namespace DeliveryMobile.Tests
             var history = DatabaseHelper.GetHistoryList(true);
             Assert.Equal(new[] { "1031", "1024" }, history.Select(h => h.Number));
             Assert.Equal((ApiDeliveryWorker.State.Cooking, "Готовится"), (history[0].State, history[0].Status));
-            Assert.Equal("Пепперони", DatabaseHelper.GetHistoryAsync(history[1].Id).Result.ItemList[1].Name);
+            Assert.Equal(1080, DatabaseHelper.GetHistoryAsync(history[1].Id).Result.Sum);
             Assert.DoesNotContain("1024", File.ReadAllText(Path.Combine(app.DataDir, "db", "history.json")));
             var message = new Message { Title = "a", Date = DateTime.Now.AddHours(-1) };
             DatabaseHelper.AddMessageAsync(message).Wait();
