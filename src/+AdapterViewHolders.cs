@@ -142,6 +142,7 @@ namespace DeliveryMobile
                     holder.imgPhoto.SetImageResource(Resource.Drawable.icon);
                 }
             }
+            else holder.imgPhoto.SetImageBitmap(null);
 
             // обновляю даты
             string strDate = string.Empty;

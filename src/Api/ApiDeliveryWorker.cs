@@ -79,7 +79,7 @@ public static class ApiDeliveryWorker
     {
         if (!isForce && AccessToken != null)
             return AccessToken;
-        var response = await SendAsync<GetTokenResponse>("api/token", new { DeviceId = Environment.MachineName });
+        var response = await SendAsync<GetTokenResponse>("api/token", new { DeviceId = Environment.MachineName }, isRetry: false);
         SaveToken(response?.AccessToken, response?.ExpiresIn ?? 0);
         return response?.AccessToken;
     }

@@ -62,7 +62,7 @@ namespace DeliveryMobile
             Util.SetTextFont(okButton, cancelButton, clearButton);
 
             cancelButton.Text = cancelText.ToUpper();
-            clearButton.Text = clearText.ToUpper();
+            clearButton.Text = clearText?.ToUpper();
 
             datePicker.DateTime = dateTime;
             var unixStartDate = new System.DateTime(1970, 01, 01);

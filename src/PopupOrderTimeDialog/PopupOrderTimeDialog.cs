@@ -52,7 +52,7 @@ namespace DeliveryMobile
                 Util.SetTextFont(okButton, cancelButton, clearButton);
 
                 cancelButton.Text = cancelText.ToUpper();
-                clearButton.Text = clearText.ToUpper();
+                clearButton.Text = clearText?.ToUpper();
                 var roundDateTime = UtilShared.RoundTo5Minute(dateTime);
                 timePicker.CurrentHour = Integer.ValueOf(roundDateTime.Hour);
                 timePicker.CurrentMinute = Integer.ValueOf(roundDateTime.Minute);

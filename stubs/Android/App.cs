@@ -282,10 +282,24 @@ namespace Android.App
         }
     }
 
+    // As Android keeps them: one per request code and equal intent (component, action, data); UpdateCurrent gives it the new extras.
     public class PendingIntent : Java.Lang.Object
     {
+        static readonly List<PendingIntent> all = new List<PendingIntent>();
         internal Intent Intent;
-        public static PendingIntent GetActivity(Context context, int requestCode, Intent intent, PendingIntentFlags flags) => new PendingIntent { Intent = intent };
+        int requestCode;
+
+        public static PendingIntent GetActivity(Context context, int requestCode, Intent intent, PendingIntentFlags flags)
+        {
+            lock (all)
+            {
+                var p = all.FirstOrDefault(x => x.requestCode == requestCode && x.Intent.Component == intent.Component
+                    && x.Intent.Action == intent.Action && x.Intent.Data?.ToString() == intent.Data?.ToString());
+                if (p == null) all.Add(p = new PendingIntent { requestCode = requestCode, Intent = intent });
+                else if (flags.HasFlag(PendingIntentFlags.UpdateCurrent)) p.Intent = intent;
+                return p;
+            }
+        }
     }
 
     public class NotificationChannel : Java.Lang.Object { public NotificationChannel(string id, string name, NotificationImportance importance) { } }

@@ -75,6 +75,9 @@ namespace Android.Content
     public abstract class BroadcastReceiver : Java.Lang.Object
     {
         public abstract void OnReceive(Context context, Intent intent);
+        // The stand-in device never kills the process, so a receiver's pending result holds nothing to release.
+        public PendingResult GoAsync() => new PendingResult();
+        public class PendingResult : Java.Lang.Object { public void Finish() { } }
     }
 
     public interface IDialogInterface { void Dismiss(); }
@@ -192,7 +195,6 @@ namespace Android.OS
         internal readonly Dictionary<string, object> map;
         internal Bundle(Dictionary<string, object> map) { this.map = new Dictionary<string, object>(map); }
         public string GetString(string key) => map.GetValueOrDefault(key) as string;
-        public int GetInt(string key) => map.GetValueOrDefault(key) is int i ? i : 0;
     }
 
     public class VibrationEffect : Java.Lang.Object

@@ -35,6 +35,14 @@ namespace DeliveryMobile.Tests
             var booking = ((JsonObject)app.Server.Services.GetService(typeof(JsonObject)))["Bookings"].AsArray().Single();
             Assert.Equal(("Пётр", "+79161112233", 2), ((string)booking["Name"], (string)booking["Phone"], (int)booking["Person"]));
             Assert.Contains("== MenuActivityGroup ==", app.Send("tap \"OK\""));
+
+            // no clear text: the date and time dialogs open without the clear button
+            screen = app.Device.Run(() => new PopupOrderDateDialog("Отмена", null, at).Show(app.Device.Top));
+            Assert.Contains("popup_orderdate_dialog_button_cancel Button \"ОТМЕНА\"", screen);
+            Assert.DoesNotContain("popup_orderdate_dialog_button_clear", screen);
+            screen = app.Device.Run(() => new PopupOrderTimeDialog("Отмена", null, at).Show(app.Device.Top));
+            Assert.Contains("popup_ordertime_dialog_button_cancel Button \"ОТМЕНА\"", screen);
+            Assert.DoesNotContain("popup_ordertime_dialog_button_clear", screen);
         }
 
         // Job 4: a region with one restaurant open to booking presets it and locks the chooser

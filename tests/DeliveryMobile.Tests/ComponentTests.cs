@@ -29,6 +29,7 @@ namespace DeliveryMobile.Tests
             var actions = Actions(true);
             actions[1].Description = null;
             Assert.True(ApiDeliveryWorker.DownloadImageAsync("news", "news", 7, DatabaseHelper.GetPhotoFileName("news", 7, AppSettings.ImageSizeSmall)).Result);
+            ActionListAdapter actionAdapter = null;
             var s = app.Device.Run(() =>
             {
                 var a = app.Device.Top;
@@ -39,7 +40,7 @@ namespace DeliveryMobile.Tests
                 box.AddView(new ListView(a) { Id = Resource.Id.lvPicker, Adapter = new AddressListAdapter(a, new List<Address> {
                     new Address { CityAlias = "Москва", Street = "Ленина", Home = "5", Housing = "2", Apartment = "12", Entrance = "1", Floor = "3", Doorphone = "12К", Comment = "Код у охраны" },
                     new Address { CityAlias = "Химки", Street = "Мира", Home = "7" } }) });
-                box.AddView(new ListView(a) { Id = Resource.Id.lvProduct, Adapter = new ActionListAdapter(a, actions) });
+                box.AddView(new ListView(a) { Id = Resource.Id.lvProduct, Adapter = actionAdapter = new ActionListAdapter(a, actions) });
                 a.SetContentView(box);
             });
             Assert.Contains("lvMessage[0]: imgPhoto ImageView [bitmap 240x200] | lblName TextView \"Открытие\" | lblDate TextView \"01.06.2025\" | lblDescription TextView \"Новый ресторан на Тверской\"", s);
@@ -49,6 +50,10 @@ namespace DeliveryMobile.Tests
             Assert.Contains("lvProduct[0]: imgPhoto ImageView [bitmap", s);
             Assert.Contains("lblDate TextView \"01.01.2024 - 31.12.2099\" | lblName TextView \"Вторая пицца со скидкой 20%\" | lblDescription TextView \"При заказе двух пицц скидка на вторую\"", s);
             Assert.Matches("lvProduct\\[1\\]: imgPhoto ImageView \\[icon\\] \\| lblName TextView \"Бесплатная доставка от 1500 ₽\"\n", s);
+            // the reused row of an action without a photo shows none
+            actions[0].ImageId = 0;
+            s = app.Device.Run(actionAdapter.NotifyDataSetChanged);
+            Assert.Contains("lvProduct[0]: lblDate TextView", s);
         }
 
         // Job 8: ActionPageAdapter pages and OnItemClick, CustomHorizontalScrollView scroll event, TimeChangedListener

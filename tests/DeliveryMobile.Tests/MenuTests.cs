@@ -49,6 +49,12 @@ namespace DeliveryMobile.Tests
             screen = app.Send("tap btnAction");
             Assert.Contains("btnBack Button \"АКЦИИ\"", screen);
             Assert.Contains("Комбо: Маргарита + Филадельфия", screen);
+
+            // a menu with no promotions group: the list closes
+            app.Device.Run(() => DatabaseHelper.SaveGroupListAsync(DatabaseHelper.GetGroupList().Where(g => !g.IsActionList).ToList()).Wait());
+            screen = app.Send("back", "tap btnAction", "wait 1");
+            Assert.Contains("== GroupListActivityGroup ==", screen);
+            Assert.DoesNotContain("ProductListForm", screen);
         }
 
         // Rule: a choice within the item's and the group's MaxAmount (in a group of one it replaces the other); the same choice adds to its row

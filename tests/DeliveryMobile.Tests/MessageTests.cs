@@ -71,17 +71,28 @@ namespace DeliveryMobile.Tests
             var s = app.Send("grant", "push type=authconfirm code=4321 title=Код body=4321");
             Assert.Equal("4321", code);
             Assert.DoesNotContain("notification", s);
-            s = app.Send("tab menu", "push title=Заказ body=\"Заказ доставлен\" type=order orderId=00000000-0000-0000-000b-000000000001");
-            var n = Regex.Match(s, "notification (\\d+) \"Заказ\" \"Заказ доставлен\"");
+            s = app.Send("tab menu", "push title=Новость body=\"Новое меню\" url=https://example.ru/m tag=news");
+            var n = Regex.Match(s, "notification (\\d+) \"Новость\"");
             Assert.True(n.Success, s);
-            Assert.Contains(DatabaseHelper.GetMessageListAsync().Result, m => m.Type == "order" && m.OrderId == Guid.Parse("00000000-0000-0000-000b-000000000001"));
-            s = app.Send("open " + n.Groups[1].Value, "tap btnNotification");
+            s = app.Send("push title=Заказ body=\"Заказ доставлен\" type=order orderState=6 orderId=00000000-0000-0000-000b-000000000001 tag=order");
+            Assert.Contains("\"Заказ\" \"Заказ доставлен\"", s);
+            Assert.Contains(DatabaseHelper.GetMessageListAsync().Result, m => m.Type == "order" && m.OrderState == ApiDeliveryWorker.State.Delivered
+                && m.OrderId == Guid.Parse("00000000-0000-0000-000b-000000000001"));
+            // the older notification opens its own message
+            Assert.Contains("lblMessage TextView \"Новое меню\"", app.Send("open " + n.Groups[1].Value));
+            s = app.Send("tap \"Нет\"", "tap btnNotification");
             Assert.Contains("TabHost menu [more]", s);
             Assert.Contains("lblText TextView \"Заказ доставлен\"", s);
             s = app.Send("item lvMessage 0");
             Assert.Contains("== HistoryForm ==", s);
             Assert.Contains("lblNumber TextView \"Заказ № 1024\"", s);
             Assert.Contains("lblSum TextView \"Сумма: 1 080 ₽\"", s);
+
+            // a store that can't be written loses the message but not the app
+            string messageTable = Path.Combine(app.DataDir, "db", "message.json");
+            File.Delete(messageTable);
+            Directory.CreateDirectory(messageTable);
+            Assert.Matches("notification \\d+ \"Акция\"", app.Send("push title=Акция body=\"Скидка 20%\""));
         }
     }
 }

@@ -1,5 +1,6 @@
 using System.Text.Json.Nodes;
 using Android.Widget;
+using Microsoft.AspNetCore.Builder;
 using Newtonsoft.Json.Linq;
 using Xunit;
 
@@ -32,6 +33,15 @@ namespace DeliveryMobile.Tests
             string screen = app.Device.Screen();
             Assert.Contains("\"Запуск приложения\"", screen);
             Assert.Contains("Ошибка настройки приложения", screen);
+
+            // a server that refuses the token too: the start still ends in the same stop
+            using var refusing = WebApplication.Create();
+            refusing.Urls.Add("http://127.0.0.1:0");
+            refusing.Run(c => { c.Response.StatusCode = 401; return Task.CompletedTask; });
+            refusing.StartAsync().Wait();
+            ApiDeliveryWorker.ApiUrl = refusing.Urls.First() + "/";
+            Assert.Contains("Ошибка настройки приложения", app.Send("tap \"Повторить\""));
+
             var config = Store(app)["Config"];
             int build = int.Parse(AppSettings.Version.Split('.').Last()) + 1;
             config["ConfigDownloadGap"] = 0;
@@ -56,6 +66,11 @@ namespace DeliveryMobile.Tests
             Assert.Equal("Добро пожаловать, Анна!", app.Device.Top.FindViewById<TextView>(Resource.Id.lblWelcome).Text);
             screen = app.Send("tap \"Обновить\"");
             Assert.Contains("intent android.intent.action.VIEW https://play.google.com/store/apps/details?id=com.melvanor.dm.dmcloudbeta", screen);
+
+            // a new install whose menu can't be stored stops too
+            using var fresh = new AppRun(boot: false);
+            Directory.CreateDirectory(Path.Combine(fresh.DataDir, "db", "group.json"));
+            Assert.Contains("Ошибка обновления меню", fresh.Boot());
         }
 
         // Job 1: CheckDatabaseRebuild from version code 1000 (all migrations)

@@ -16,20 +16,31 @@ namespace DeliveryMobile
 
         public override void OnReceive(Context context, Intent intent)
         {
-            this.SaveMessage(intent.Extras);
+            this.SaveMessage(intent.Extras, this.GoAsync());
         }
 
         #endregion
         #region Methods: Private
 
-        private async void SaveMessage(Bundle extras)
+        private async void SaveMessage(Bundle extras, PendingResult pendingResult)
         {
-            if (extras == null) { return; }
-            var message = MyFirebaseMessagingService.GetMessageExtras(extras);
-            if (message != null)
+            try
             {
-                await DatabaseHelper.AddMessageAsync(message);
-                AppDelegate.Sender?.RaiseEventMessageUpdate();
+                if (extras == null) { return; }
+                var message = MyFirebaseMessagingService.GetMessageExtras(extras);
+                if (message != null)
+                {
+                    await DatabaseHelper.AddMessageAsync(message);
+                    AppDelegate.Sender?.RaiseEventMessageUpdate();
+                }
+            }
+            catch (Exception exception)
+            {
+                ApiDeliveryWorker.SendError("Ошибка сохранения push-уведомления", new[] { "SaveMessage", exception.Message });
+            }
+            finally
+            {
+                pendingResult.Finish();
             }
         }
 

@@ -78,7 +78,7 @@ namespace DeliveryMobile
                     .PutExtra("orderStatus", orderStatus)
                     .PutExtra("url", url);
                 PendingIntentFlags pendingFlags = (Build.VERSION.SdkInt >= BuildVersionCodes.S) ? (PendingIntentFlags.UpdateCurrent | PendingIntentFlags.Mutable) : PendingIntentFlags.UpdateCurrent;
-                PendingIntent pendingIntent = PendingIntent.GetActivity(this, 0, intent, pendingFlags);
+                PendingIntent pendingIntent = PendingIntent.GetActivity(this, tag?.GetHashCode() ?? 0, intent, pendingFlags);
                 if (Build.VERSION.SdkInt >= BuildVersionCodes.O)
                 {
                     String channelId = "default";
@@ -148,7 +148,7 @@ namespace DeliveryMobile
                 Date = DateTime.Now,
                 Title = extras.GetString("title"),
                 Body = extras.GetString("body"),
-                OrderState = (ApiDeliveryWorker.State)extras.GetInt("orderState"),
+                OrderState = Enum.TryParse(extras.GetString("orderState"), out ApiDeliveryWorker.State orderState) ? orderState : default,
                 OrderStatus = extras.GetString("orderStatus"),
                 Url = extras.GetString("url")
             };

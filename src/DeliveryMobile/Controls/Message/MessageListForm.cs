@@ -255,7 +255,7 @@ namespace DeliveryMobile
             Message message;
             try
             {
-                message = JsonConvert.DeserializeObject<Message>(Intent.GetStringExtra("paramMessage") ?? string.Empty);
+                message = JsonConvert.DeserializeObject<Message>(intent.GetStringExtra("paramMessage") ?? string.Empty);
             }
             catch
             {

@@ -691,6 +691,7 @@ namespace DeliveryMobile
             catch (Exception ex)
             {
                 Console.WriteLine(ex.ToString());
+                return false;
             }
 
             AppSettings.IsRefreshImage = true;

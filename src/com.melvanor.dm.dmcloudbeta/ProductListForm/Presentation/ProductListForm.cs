@@ -464,7 +464,8 @@ namespace DeliveryMobile
                     var groupList = DatabaseHelper.GetGroupList().Where(x => x.IsActionList).ToList();
                     if (groupList == null || groupList.Count == 0)
                     {
-                        CloseForm();
+                        RunOnUiThread(CloseForm);
+                        productExList = new List<ProductEx>();
                         return;
                     }
                     else
