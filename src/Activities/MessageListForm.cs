@@ -162,22 +162,22 @@ namespace DeliveryMobile
 
         private void SetAdapter()
         {
-            List<Message> newsList = this.messageList?.Where(m => this.isTabNews ? (m.Type == "news") : (m.Type != "news")).ToList();
+            List<Message> tabMessageList = this.messageList?.Where(m => this.isTabNews ? (m.Type == "news") : (m.Type != "news")).ToList();
             if (this.lvMessage.Adapter != null)
             {
                 (this.lvMessage.Adapter as MessageListAdapter).OnLongItemClick -= this.OnLongItemClick;
                 (this.lvMessage.Adapter as MessageListAdapter).OnItemClick -= this.adapter_OnItemClick;
             }
-            if (newsList != null)
+            if (tabMessageList != null)
             {
-                MessageListAdapter adapter = new MessageListAdapter(this.context, newsList);
+                MessageListAdapter adapter = new MessageListAdapter(this.context, tabMessageList);
                 adapter.OnItemClick -= this.adapter_OnItemClick;
                 adapter.OnItemClick += this.adapter_OnItemClick;
                 adapter.OnLongItemClick -= this.OnLongItemClick;
                 adapter.OnLongItemClick += this.OnLongItemClick;
                 this.lvMessage.Adapter = adapter;
             }
-            Overload.SetVisible(this.lvMessage, newsList?.Any() ?? false);
+            Overload.SetVisible(this.lvMessage, tabMessageList?.Any() ?? false);
             Overload.SetVisible(this.lblEmptyList, !Overload.IsVisible(this.lvMessage));
         }
 
@@ -287,13 +287,13 @@ namespace DeliveryMobile
 
         private bool IsPushNotificationsGranted()
         {
-            if ((int)Android.OS.Build.VERSION.SdkInt < 33) { return true; }
+            if (Build.VERSION.SdkInt < BuildVersionCodes.Tiramisu) { return true; }
             return this.CheckSelfPermission(Android.Manifest.Permission.PostNotifications) == Permission.Granted;
         }
 
         private async Task ShowPushNotificationsPermissionAsync()
         {
-            if ((int)Android.OS.Build.VERSION.SdkInt < 33) { return; }
+            if (Build.VERSION.SdkInt < BuildVersionCodes.Tiramisu) { return; }
             if (await IsPushNotificationsGrantedAsync()) { return; }
             if (AppSettings.RequestPermissionsPostNotificationsNative || ShouldShowRequestPermissionRationale(Android.Manifest.Permission.PostNotifications))
             {

@@ -231,33 +231,33 @@ namespace DeliveryMobile
         private void SetLoadSuccess(bool isSuccess = true)
         {
 
-			var vRequireCard = _isProfileLoaded && !_isNewCustomer && UtilShared.IsNull(_cardNumber) && customerId == null && configExternal.UserPartsRequiredCardNumber;
-            Overload.SetVisible(lblCardNumber, vRequireCard, true);
+			var isCardRequired = _isProfileLoaded && !_isNewCustomer && UtilShared.IsNull(_cardNumber) && customerId == null && configExternal.UserPartsRequiredCardNumber;
+            Overload.SetVisible(lblCardNumber, isCardRequired, true);
             Overload.SetVisible(lblCardNumberDescription, Overload.IsVisible(lblCardNumber), true);
-            Overload.SetVisible(eCardNumber, vRequireCard, true);
-            Overload.SetText(btnSave, vRequireCard ? "Далее".ToUpper() : (isSuccess ? "Сохранить" : "Обновить").ToUpper());
+            Overload.SetVisible(eCardNumber, isCardRequired, true);
+            Overload.SetText(btnSave, isCardRequired ? "Далее".ToUpper() : (isSuccess ? "Сохранить" : "Обновить").ToUpper());
             
 
-            Overload.SetVisible(lblName, isSuccess && !vRequireCard, true);
-            Overload.SetVisible(lblEmail, isSuccess && !vRequireCard, true);
-            Overload.SetVisible(lblSex, isSuccess && !vRequireCard, true);
-            Overload.SetVisible(lblBirthday, isSuccess && !vRequireCard, true);
+            Overload.SetVisible(lblName, isSuccess && !isCardRequired, true);
+            Overload.SetVisible(lblEmail, isSuccess && !isCardRequired, true);
+            Overload.SetVisible(lblSex, isSuccess && !isCardRequired, true);
+            Overload.SetVisible(lblBirthday, isSuccess && !isCardRequired, true);
 
 
 
-            Overload.SetVisible(lblName, isSuccess && !vRequireCard, true);
-            Overload.SetVisible(eName, isSuccess && !vRequireCard, true);
-            Overload.SetVisible(eEmail, isSuccess && !vRequireCard, true);
-            Overload.SetVisible(eSex, isSuccess && !vRequireCard, true);
-            Overload.SetVisible(eBirthday, isSuccess && !vRequireCard, true);
-            Overload.SetVisible(btnBirthdayChange, isSuccess && !vRequireCard && _dtmBirthday == null, true);
+            Overload.SetVisible(lblName, isSuccess && !isCardRequired, true);
+            Overload.SetVisible(eName, isSuccess && !isCardRequired, true);
+            Overload.SetVisible(eEmail, isSuccess && !isCardRequired, true);
+            Overload.SetVisible(eSex, isSuccess && !isCardRequired, true);
+            Overload.SetVisible(eBirthday, isSuccess && !isCardRequired, true);
+            Overload.SetVisible(btnBirthdayChange, isSuccess && !isCardRequired && _dtmBirthday == null, true);
             SetBirthdayState(Overload.IsVisible(btnBirthdayChange));
-            Overload.SetVisible(chkPush, isSuccess && !vRequireCard, true);
-            Overload.SetVisible(lblPush, isSuccess && !vRequireCard, true);
-            Overload.SetVisible(eReferrerCode, isSuccess && !vRequireCard && referrerId == null && isReferralAvailable, true);
+            Overload.SetVisible(chkPush, isSuccess && !isCardRequired, true);
+            Overload.SetVisible(lblPush, isSuccess && !isCardRequired, true);
+            Overload.SetVisible(eReferrerCode, isSuccess && !isCardRequired && referrerId == null && isReferralAvailable, true);
             Overload.SetVisible(lblReferrerCode, Overload.IsVisible(eReferrerCode), true);
 
-            SetPushVisible(isSuccess && !vRequireCard);
+            SetPushVisible(isSuccess && !isCardRequired);
         }
         private async Task SaveProfileAsync()
         {
@@ -358,7 +358,7 @@ namespace DeliveryMobile
 
 					if (UtilShared.IsNotNull(userPhone))
 					{
-						AppSettings.BonusSystem.CustomerId = (Guid)customersUpdateResponse.CustomerId;
+						AppSettings.BonusSystem.CustomerId = customersUpdateResponse.CustomerId;
 						AppSettings.OwnerPhone = userPhone;
                         if (configExternal.MetricaEventListLoginUser)
                             Metrica.EventLoginUser(AppSettings.OwnerPhone);
@@ -458,7 +458,7 @@ namespace DeliveryMobile
                 Window.DecorView.SystemUiVisibility = (StatusBarVisibility)flags;
             }
 
-            if ((int)Android.OS.Build.VERSION.SdkInt >= 27 && Util.IsLight(AppColor.ListItemBottomPanelBG))
+            if (Build.VERSION.SdkInt >= BuildVersionCodes.OMr1 && Util.IsLight(AppColor.ListItemBottomPanelBG))
             {
                 int flags = (int)Window.DecorView.SystemUiVisibility;
                 flags |= (int)SystemUiFlags.LightNavigationBar;
@@ -543,11 +543,11 @@ namespace DeliveryMobile
             btnBirthdayChange.SetAlphaOnClick(() =>
             {
                 var todayDateTime = DateTime.Now.Date;
-                var age14YearsDateTime = todayDateTime.AddYears(-4); // Режем по ТЗ
-                var popup = new PopupOrderDateDialog("Отмена", "Сейчас", _dtmBirthday ?? age14YearsDateTime)
+                var maxBirthdayDateTime = todayDateTime.AddYears(-4); // Режем по ТЗ
+                var popup = new PopupOrderDateDialog("Отмена", "Сейчас", _dtmBirthday ?? maxBirthdayDateTime)
                 {
                     MinDate = new DateTime(1900, 1, 1),
-                    MaxDate = age14YearsDateTime
+                    MaxDate = maxBirthdayDateTime
                 };
                 popup.OnOk += eBirthday_Change;
                 popup.Show(this);
@@ -638,7 +638,7 @@ namespace DeliveryMobile
 
         private bool IsPushNotificationsGranted()
         {
-            if ((int)Build.VERSION.SdkInt < (int)BuildVersionCodes.Tiramisu)
+            if (Build.VERSION.SdkInt < BuildVersionCodes.Tiramisu)
             {
                 return true;
             }
@@ -648,7 +648,7 @@ namespace DeliveryMobile
 
         private async Task ShowPushNotificationsPermissionAsync(bool popup, bool savable)
         {
-            if ((int)Build.VERSION.SdkInt < (int)BuildVersionCodes.Tiramisu)
+            if (Build.VERSION.SdkInt < BuildVersionCodes.Tiramisu)
             {
                 return;
             }

@@ -49,7 +49,7 @@ namespace DeliveryMobile
                 Window.DecorView.SystemUiVisibility = (Android.Views.StatusBarVisibility)decorViewFlags;
             }
 
-            if ((int)Build.VERSION.SdkInt >= 27)
+            if (Build.VERSION.SdkInt >= BuildVersionCodes.OMr1)
             {
                 if (!Util.IsLight(AppColor.StartActivityText))
                 {
@@ -185,7 +185,7 @@ namespace DeliveryMobile
                     }
                     catch
                     {
-                        Util.ToastShow("Не удается обновить приложение. Попробуйте удалить приложение и установить его заново", 0);
+                        Util.ToastShow("Не удается обновить приложение. Попробуйте удалить приложение и установить его заново", ToastLength.Short);
                         ShowUpdateNotification(message, isRecommended);
                     }
                 }
@@ -202,7 +202,7 @@ namespace DeliveryMobile
                     }
                     catch
                     {
-                        Util.ToastShow("Не удается обновить приложение. Попробуйте удалить приложение и установить его заново", 0);
+                        Util.ToastShow("Не удается обновить приложение. Попробуйте удалить приложение и установить его заново", ToastLength.Short);
                         ShowUpdateNotification(message, isRecommended);
                     }
                 }

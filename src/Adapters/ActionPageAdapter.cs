@@ -56,8 +56,7 @@ namespace DeliveryMobile
             lblName.Text = item.Name;
             ImageView imgPhoto = view.FindViewById<ImageView>(Resource.Id.imgPhoto);
             imgPhoto.Tag = item.SmallImageId.ToString();
-            RelativeLayout.LayoutParams relLayoutParams = new RelativeLayout.LayoutParams(ViewGroup.LayoutParams.MatchParent, ViewPhotoHeight);
-            imgPhoto.LayoutParameters = relLayoutParams;
+            imgPhoto.LayoutParameters = new RelativeLayout.LayoutParams(ViewGroup.LayoutParams.MatchParent, ViewPhotoHeight);
             imgPhoto.RequestLayout();
 
             textView.Click -= OnClick;
@@ -76,7 +75,7 @@ namespace DeliveryMobile
             else
                 imgPhoto.SetImageBitmap(null);
 
-            ((ViewPager)container.JavaCast<ViewPager>()).AddView(view);
+            container.JavaCast<ViewPager>().AddView(view);
             return view;
         }
 
@@ -84,7 +83,7 @@ namespace DeliveryMobile
         [Obsolete]
         public override void DestroyItem(View container, int position, Java.Lang.Object @object)
         {
-            ((ViewPager)container.JavaCast<ViewPager>()).RemoveView(@object as View);
+            container.JavaCast<ViewPager>().RemoveView(@object as View);
         }
 
         //Note: if we don't override this method, the scaling will not work.
@@ -109,7 +108,7 @@ namespace DeliveryMobile
                 imgPhoto.SetImageResource(Resource.Drawable.action_noimage);
         }
 
-        void OnClick(object sender, EventArgs l)
+        void OnClick(object sender, EventArgs e)
         {
             OnItemClick?.Invoke(new Guid(((Android.Views.View)sender).Tag.ToString()));
         }

@@ -53,8 +53,7 @@ namespace DeliveryMobile
             Util.SetTextFont(true, "font1", lblMain);
             Util.SetTextFont(lblPorch, lblComment);
 
-            var main = item.CityAlias + ", " + item.Street + ", " + item.Home + (!string.IsNullOrEmpty(item.Housing) ? " к" + item.Housing : string.Empty) + (!string.IsNullOrEmpty(item.Apartment) ? ", " + item.Apartment : string.Empty);
-            lblMain.Text = main;
+            lblMain.Text = item.CityAlias + ", " + item.Street + ", " + item.Home + (!string.IsNullOrEmpty(item.Housing) ? " к" + item.Housing : string.Empty) + (!string.IsNullOrEmpty(item.Apartment) ? ", " + item.Apartment : string.Empty);
 
             if (!string.IsNullOrEmpty(item.Entrance) || !string.IsNullOrEmpty(item.Floor) || !string.IsNullOrEmpty(item.Doorphone))
             {

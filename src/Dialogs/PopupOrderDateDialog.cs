@@ -65,18 +65,13 @@ namespace DeliveryMobile
             clearButton.Text = clearText?.ToUpper();
 
             datePicker.DateTime = dateTime;
-            var unixStartDate = new System.DateTime(1970, 01, 01);
             if (minDate > System.DateTime.MinValue)
             {
-                
-                var minDateMiliSec = System.Convert.ToInt64((minDate - unixStartDate).TotalMilliseconds);
-                datePicker.MinDate = minDateMiliSec;
+                datePicker.MinDate = System.Convert.ToInt64((minDate - System.DateTime.UnixEpoch).TotalMilliseconds);
             }
             if (maxDate < System.DateTime.MaxValue)
             {
-                
-                var maxDateMiliSec = System.Convert.ToInt64((maxDate - unixStartDate).TotalMilliseconds);
-                datePicker.MaxDate = maxDateMiliSec;
+                datePicker.MaxDate = System.Convert.ToInt64((maxDate - System.DateTime.UnixEpoch).TotalMilliseconds);
             }
 
             okButton.Click += (sender, e) =>

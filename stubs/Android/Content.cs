@@ -186,7 +186,7 @@ namespace Android.Content.Res
 
 namespace Android.OS
 {
-    public enum BuildVersionCodes { O = 26, S = 31, Tiramisu = 33, UpsideDownCake = 34 }
+    public enum BuildVersionCodes { O = 26, OMr1 = 27, S = 31, Tiramisu = 33, UpsideDownCake = 34 }
     public static class Build { public static class VERSION { public static BuildVersionCodes SdkInt => BuildVersionCodes.UpsideDownCake; } }
     public interface IBinder { }
 
