@@ -96,8 +96,8 @@ namespace DeliveryMobile
         {
             if (lvProduct.Adapter != null && lvProduct.Adapter is ProductListAdapter adapter)
             {
-                ((ProductListAdapter)lvProduct.Adapter).OnBasketClick -= OnBasketClick;
-                ((ProductListAdapter)lvProduct.Adapter).OnFeedbackClick -= ShowFeedbackForm;
+                adapter.OnBasketClick -= OnBasketClick;
+                adapter.OnFeedbackClick -= ShowFeedbackForm;
             }
             lvProduct.Adapter = null;
 
@@ -113,8 +113,8 @@ namespace DeliveryMobile
 
         private void SetAdapter()
         {
-            int countForTitle = -1, countForProduct = -1;
-            lvProduct.Adapter = new ProductListAdapter(context, productExList, isPageGroupVisible: false, isShowFeedback: false, countForTitle, countForProduct);
+            int imageWidth = -1, imageHeight = -1;
+            lvProduct.Adapter = new ProductListAdapter(context, productExList, isPageGroupVisible: false, isShowFeedback: false, imageWidth, imageHeight);
             ((ProductListAdapter)lvProduct.Adapter).OnBasketClick -= OnBasketClick;
             ((ProductListAdapter)lvProduct.Adapter).OnBasketClick += OnBasketClick;
             ((ProductListAdapter)lvProduct.Adapter).OnFeedbackClick -= ShowFeedbackForm;
@@ -158,10 +158,7 @@ namespace DeliveryMobile
         {
             var modifierExList = await ProductForm.GetModifierExListAsync(product.Id);
 
-            var validateResult = ProductForm.ValidateModifiers(modifierExList);
-            var isValidateModifier = validateResult.Item1;
-
-            return isValidateModifier;
+            return ProductForm.ValidateModifiers(modifierExList).Item1;
         }
 
         private void btnBack_Click(object sender, EventArgs e)
@@ -197,8 +194,6 @@ namespace DeliveryMobile
             if (product == null)
                 return;
 
-            var idList = productExList.Select(x => x.Product.Id);
-
             var intent = new Intent(context, typeof(ReviewForm));
             intent.PutExtra("paramTitle", UtilShared.ToUpper("Оценить блюдо"));
             intent.PutExtra("paramDescription", product.Name);
@@ -226,8 +221,8 @@ namespace DeliveryMobile
                         }
                         else
                         {
-                            int countW = -1, countH = -1;
-                            ProductListAdapter.LoadImage(v.FindViewById<ImageView>(Resource.Id.imgPhoto), fileName, countW, countH);
+                            int imageWidth = -1, imageHeight = -1;
+                            ProductListAdapter.LoadImage(v.FindViewById<ImageView>(Resource.Id.imgPhoto), fileName, imageWidth, imageHeight);
                             if (productExList[productPosition].Product.IsStickerImageExist)
                             {
                                 string stickerProductFileName = DatabaseHelper.GetPhotoFileName("stickerList", productExList[productPosition].Product.StickerImageId);
@@ -276,10 +271,10 @@ namespace DeliveryMobile
             else
                 (base.Parent as GroupListActivityGroup)?.OnBackPressed();
 
-            OverridePendingTransition(0, 2130771987);
+            OverridePendingTransition(0, Resource.Animation.anim_product_list_close);
         }
 
-        private void FilerLayoutVisible(bool isVisible)
+        private void FilterLayoutVisible(bool isVisible)
         {
             vFilter.Visibility = isVisible ? ViewStates.Visible : ViewStates.Gone;
         }
@@ -310,17 +305,16 @@ namespace DeliveryMobile
             if (position < 0 || productExList.Count < position)
                 return;
 
-            int selectposition = position;
             int scrollposition = -1;
 
-            int distance = selectposition - lvProduct.FirstVisiblePosition;
+            int distance = position - lvProduct.FirstVisiblePosition;
             if (distance > 10)
             {
-                scrollposition = selectposition - 10;
+                scrollposition = position - 10;
             }
             else if (distance < -10)
             {
-                scrollposition = selectposition + 10;
+                scrollposition = position + 10;
             }
 
             if (scrollposition >= 0)
@@ -328,7 +322,7 @@ namespace DeliveryMobile
 
             int offset = Convert.ToInt16(Math.Truncate(8 * this.ApplicationContext.Resources.DisplayMetrics.Density)) - 1;
 
-            DeterminedScrollTo(lvProduct, selectposition, offset);
+            DeterminedScrollTo(lvProduct, position, offset);
         }
 
         public bool IsActionList => isActionList;

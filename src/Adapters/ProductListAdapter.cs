@@ -24,10 +24,10 @@ namespace DeliveryMobile
             public TextView separator;             // разделитель между товарами
         }
 
-        public delegate void vBasketClick(Product product, int position);
-        public event vBasketClick OnBasketClick; // событие нажатия на кнопку в корзину
-        public delegate void vnFeedbackClick(Product product, int position);
-        public event vnFeedbackClick OnFeedbackClick; // событие нажатия на кнопку обратной связи
+        public delegate void eOnBasketClick(Product product, int position);
+        public event eOnBasketClick OnBasketClick; // событие нажатия на кнопку в корзину
+        public delegate void eOnFeedbackClick(Product product, int position);
+        public event eOnFeedbackClick OnFeedbackClick; // событие нажатия на кнопку обратной связи
 
         private readonly List<ProductEx> items;      
         private readonly int imageWidth = -1;

@@ -75,7 +75,7 @@ namespace DeliveryMobile
 
             lblTitle.Text = title;
 
-            btnEdit.Click += (a, b) =>
+            btnEdit.Click += (sender, e) =>
             {
                 Dismiss();
                 if (OnEdit != null)

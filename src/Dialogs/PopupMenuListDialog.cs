@@ -99,9 +99,9 @@ namespace DeliveryMobile
                 vline.SetBackgroundResource(Resource.Color.shadow);
                 vline.Alpha = 0.05f;
 
-                LinearLayout.LayoutParams xClone = (LinearLayout.LayoutParams)line.LayoutParameters;
+                LinearLayout.LayoutParams lineParams = (LinearLayout.LayoutParams)line.LayoutParameters;
 
-                vline.LayoutParameters = new LinearLayout.LayoutParams(xClone) { LeftMargin = xClone.LeftMargin, RightMargin = xClone.RightMargin };
+                vline.LayoutParameters = new LinearLayout.LayoutParams(lineParams) { LeftMargin = lineParams.LeftMargin, RightMargin = lineParams.RightMargin };
                 vline.RequestLayout();
 
                 vContent.AddView(vline);

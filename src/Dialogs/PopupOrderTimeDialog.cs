@@ -105,11 +105,11 @@ namespace DeliveryMobile
        { 
             public event eTimeChanged TimeChanged;
 
-            public delegate void eTimeChanged(TimePicker arg1, int arg2, int arg3);
+            public delegate void eTimeChanged(TimePicker view, int hourOfDay, int minute);
 
-            public void OnTimeChanged(TimePicker arg1, int arg2, int arg3)
+            public void OnTimeChanged(TimePicker view, int hourOfDay, int minute)
             {
-                TimeChanged?.Invoke(arg1, arg2, arg3);
+                TimeChanged?.Invoke(view, hourOfDay, minute);
             }
        }
 }

@@ -43,7 +43,7 @@ namespace DeliveryMobile
             lblText.Text = message;
             btnOk.Text = accept.ToUpper();
 
-            btnOk.Click += (a, b) =>
+            btnOk.Click += (sender, e) =>
             {
                 Dismiss();
                 OnAccept?.Invoke();

@@ -20,9 +20,9 @@ namespace DeliveryMobile
 
         #region Methods: Public
 
-        public override async void OnNewToken(string p0)
+        public override async void OnNewToken(string token)
         {
-            base.OnNewToken(p0);
+            base.OnNewToken(token);
             if (FirebaseMessaging.Instance == null) { return; }
             await FirebaseShared.UpdatePushToken(this.ApplicationContext);
         }
