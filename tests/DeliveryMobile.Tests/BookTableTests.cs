@@ -5,7 +5,7 @@ namespace DeliveryMobile.Tests
 {
     public class BookTableTests
     {
-        // Job 4: checks, restaurant chooser, nearest time, server refusal with the dialer, booking stored
+        // checks, restaurant chooser, nearest time, server refusal with the dialer, booking stored
         [Fact]
         public void BookTableFromMoreTab()
         {
@@ -45,7 +45,7 @@ namespace DeliveryMobile.Tests
             Assert.DoesNotContain("popup_ordertime_dialog_button_clear", screen);
         }
 
-        // Job 4: a region with one restaurant open to booking presets it and locks the chooser
+        // a region with one restaurant open to booking presets it and locks the chooser
         [Fact]
         public void OneRestaurantRegionPresetsIt()
         {

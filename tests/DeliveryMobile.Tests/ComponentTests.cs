@@ -21,7 +21,7 @@ namespace DeliveryMobile.Tests
             return list;
         }
 
-        // Job 8: NewsListAdapter, AddressListAdapter, ActionListAdapter rows from their own layouts
+        // NewsListAdapter, AddressListAdapter, ActionListAdapter rows from their own layouts
         [Fact]
         public void ListAdaptersRenderRows()
         {
@@ -56,7 +56,7 @@ namespace DeliveryMobile.Tests
             Assert.Contains("lvProduct[0]: lblDate TextView", s);
         }
 
-        // Job 8: ActionPageAdapter pages and OnItemClick, CustomHorizontalScrollView scroll event, TimeChangedListener
+        // ActionPageAdapter pages and OnItemClick, CustomHorizontalScrollView scroll event, TimeChangedListener
         [Fact]
         public void PagerScrollAndTimeEvents()
         {
@@ -101,7 +101,7 @@ namespace DeliveryMobile.Tests
             Assert.Equal(new[] { "18:45" }, times);
         }
 
-        // Job 8: PopupMenuDialog shows the buttons of its subscribed events; PopupUserAgreementDialog raises OnAccept
+        // PopupMenuDialog shows the buttons of its subscribed events; PopupUserAgreementDialog raises OnAccept
         [Fact]
         public void PopupDialogsRaiseTheirEvents()
         {

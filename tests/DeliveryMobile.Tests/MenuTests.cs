@@ -11,7 +11,7 @@ namespace DeliveryMobile.Tests
             return app;
         }
 
-        // Job 2: groups -> product list (header, price, stop list), to basket, product card, back, promotions
+        // groups -> product list (header, price, stop list), to basket, product card, back, promotions
         [Fact]
         public void MenuGroupListBasketAndPromotions()
         {
@@ -75,7 +75,7 @@ namespace DeliveryMobile.Tests
             Assert.Equal(new[] { ("Маргарита", 1, "0,1"), ("Пепперони", 1, "2,0"), ("Пепперони", 2, "0,0") }, rows);
         }
 
-        // Job 3: gifts of the basket's loyalty result under the program's name
+        // gifts of the basket's loyalty result under the program's name
         [Fact]
         public void GiftsFollowTheBasket()
         {

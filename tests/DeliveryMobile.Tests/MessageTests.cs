@@ -23,7 +23,7 @@ namespace DeliveryMobile.Tests
         static JsonNode Customer(AppRun app, string phone) =>
             ((JsonObject)app.Server.Services.GetService(typeof(JsonObject)))["Customers"].AsArray().First(c => (string)c["Phone"] == phone);
 
-        // Job 5: notifications lists, link, copy / delete / delete all, refresh on push
+        // notifications lists, link, copy / delete / delete all, refresh on push
         [Fact]
         public void NotificationsListLinkAndEdit()
         {
@@ -44,7 +44,7 @@ namespace DeliveryMobile.Tests
             Assert.Empty(DatabaseHelper.GetMessageListAsync().Result);
         }
 
-        // Job 5: permission banner; deny hides it and turns promo pushes off on the server; granted in settings: no banner
+        // permission banner; deny hides it and turns promo pushes off on the server; granted in settings: no banner
         [Fact]
         public void PermissionBannerDenyAndGrant()
         {
@@ -59,7 +59,7 @@ namespace DeliveryMobile.Tests
             Assert.DoesNotContain("vPermission", app.Send("grant", "back", "tap btnMessage"));
         }
 
-        // Job 6: a push is stored and notified, its tap opens the message, an order message its order; authconfirm raises the code; the token reaches the server
+        // a push is stored and notified, its tap opens the message, an order message its order; authconfirm raises the code; the token reaches the server
         [Fact]
         public void PushStoredNotifiedOpened()
         {

@@ -8,7 +8,7 @@ namespace DeliveryMobile.Tests
         static JsonObject Store(AppRun app) => (JsonObject)app.Server.Services.GetService(typeof(JsonObject));
         static JsonNode Customer(AppRun app, string phone) => Store(app)["Customers"].AsArray().First(c => (string)c["Phone"] == phone);
 
-        // Job 7: phone step, the customer loaded by phone, name / email checks, sex picker, save updates the server and closes
+        // phone step, the customer loaded by phone, name / email checks, sex picker, save updates the server and closes
         [Fact]
         public void ProfileLoadsChecksAndSaves()
         {
@@ -33,7 +33,7 @@ namespace DeliveryMobile.Tests
             Assert.Contains("eName EditText \"Иван Сидоров\"", app.Send("tap btnProfile"));
         }
 
-        // Job 7: card-number step of a new phone: another phone's card and an unknown card offer a new customer, empty card makes one; a card-only customer takes the phone
+        // card-number step of a new phone: another phone's card and an unknown card offer a new customer, empty card makes one; a card-only customer takes the phone
         [Fact]
         public void CardStepForNewPhone()
         {

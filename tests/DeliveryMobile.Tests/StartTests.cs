@@ -25,7 +25,7 @@ namespace DeliveryMobile.Tests
             Assert.Contains("== TabHostForm ==", app.Boot());
         }
 
-        // Job 1: LoadBackgroundDataAsync stops on a dead server, a locked config, a required / recommended update; welcome line
+        // LoadBackgroundDataAsync stops on a dead server, a locked config, a required / recommended update; welcome line
         [Fact]
         public void StartStopsOnServerDownLockAndUpdate()
         {
@@ -73,7 +73,7 @@ namespace DeliveryMobile.Tests
             Assert.Contains("Ошибка обновления меню", fresh.Boot());
         }
 
-        // Job 1: CheckDatabaseRebuild from version code 1000 (all migrations)
+        // CheckDatabaseRebuild from version code 1000 (all migrations)
         [Fact]
         public void OlderInstallIsMigrated()
         {
@@ -103,7 +103,7 @@ namespace DeliveryMobile.Tests
             Assert.Equal(5, DatabaseHelper.GetGroupList().Count);
         }
 
-        // Job 1: the public Download…Async calls store what the server sent
+        // the public Download…Async calls store what the server sent
         [Fact]
         public void DownloadCallsStoreWhatServerSent()
         {
