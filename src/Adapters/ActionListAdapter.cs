@@ -84,7 +84,7 @@ namespace DeliveryMobile
 
                 holder.vCard = convertView.FindViewById<RelativeLayout>(Resource.Id.vCard);
 
-                holder.imgPhoto = (ImageView)convertView.FindViewById(Resource.Id.imgPhoto);
+                holder.imgPhoto = convertView.FindViewById<ImageView>(Resource.Id.imgPhoto);
                 holder.imgPhoto.SetScaleType(ImageView.ScaleType.CenterCrop);
 
                 holder.lblDate = convertView.FindViewById<TextView>(Resource.Id.lblDate);

@@ -66,7 +66,7 @@ namespace DeliveryMobile
                     if (tabHostForm == null)
                         return;
                 }
-                tabWidgetHeight = ((TabHost)tabHostForm.FindViewById(Android.Resource.Id.TabHost))?.TabWidget?.MeasuredHeight ?? 0;
+                tabWidgetHeight = tabHostForm.FindViewById<TabHost>(Android.Resource.Id.TabHost)?.TabWidget?.MeasuredHeight ?? 0;
             }
             selfServiceInsideText = AppConfig.External.SelfServiceInsideText;
         }

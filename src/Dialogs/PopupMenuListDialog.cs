@@ -36,10 +36,7 @@ namespace DeliveryMobile
         {
             this.title = title;
 
-            List<string> list = new List<string>();
-            list.Add(menu);
-
-            this.menuList = list;
+            this.menuList = new List<string> { menu };
 
             this.selectIndex = selectIndex;
 

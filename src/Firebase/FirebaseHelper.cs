@@ -16,7 +16,7 @@ namespace DeliveryMobile
             try
             {
                 if (FirebaseMessaging.Instance == null) { return null; }
-                return ((await FirebaseMessaging.Instance.GetToken()) as Java.Lang.Object).ToString();
+                return (await FirebaseMessaging.Instance.GetToken()).ToString();
             }
             catch
             {
