@@ -124,8 +124,6 @@ namespace DeliveryMobile
             holder.vCard.Visibility = ViewStates.Visible;
             Overload.SetIdentity(holder.vCard, action.Id);
 
-            holder = (ViewHolder)convertView.Tag;
-
             // фотка
             holder.imgPhoto.Tag = action.Name;
             if (action.IsImageExist)

@@ -217,7 +217,6 @@ namespace DeliveryMobile
                     v.imgFeedback.Tag = position;
                 }
                 v.lblSelector.SetVisible(!v.lblUnavailable.IsVisible(), true);
-                v = (ViewHolder)convertView.Tag;
                 v.imgPhoto.Tag = productItem.Product.Name;
                 if (productItem.Product.IsImageExist)                   // проверка наличия изображения у товара
                 {
