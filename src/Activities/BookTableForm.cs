@@ -179,6 +179,7 @@ namespace DeliveryMobile
 
         public override void OnBackPressed()
         {
+            self = null;
             base.OnBackPressed();
             OverridePendingTransition(0, Resource.Animation.zoom_exit);
         }

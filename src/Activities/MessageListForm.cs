@@ -392,6 +392,7 @@ namespace DeliveryMobile
                 catch
                 {
                     this.messageList = null;
+                    Util.ToastShow("Не удалось загрузить уведомления", ToastLength.Short, this.context);
                 }
                 this.SetAdapter();
             }

@@ -56,6 +56,7 @@ namespace DeliveryMobile
             var external = AppConfig.External;
             this.isHideBasketButton = external.ButtonProductListToBasketHidden || !external.TabList.Any(t => t == "menu");
 
+            selfServiceInsideText = AppConfig.External.SelfServiceInsideText;
             tabWidgetHeight = 0;
             if (context.Parent != null)
             {
@@ -68,7 +69,6 @@ namespace DeliveryMobile
                 }
                 tabWidgetHeight = tabHostForm.FindViewById<TabHost>(Android.Resource.Id.TabHost)?.TabWidget?.MeasuredHeight ?? 0;
             }
-            selfServiceInsideText = AppConfig.External.SelfServiceInsideText;
         }
 
         public override long GetItemId(int position)
@@ -241,6 +241,8 @@ namespace DeliveryMobile
                     string fileName = DatabaseHelper.GetPhotoFileName("stickerList", productItem.Product.StickerImageId, 0);
                     if (DatabaseHelper.CheckPhoto(fileName))            // проверка наличия файла в кэше
                         LoadSticker(v.imgSticker, fileName);
+                    else
+                        v.imgSticker.SetImageBitmap(null);
                 }
                 v.lblName.Text = productItem.Product.Name;
                 if (!string.IsNullOrEmpty(productItem.Product.Description))
@@ -288,7 +290,7 @@ namespace DeliveryMobile
                 }
 
                 if (v.lblOrderTypeTag.IsVisible() || string.IsNullOrEmpty(productItem.Product.WeightWithModifier) || productItem.Product.WeightWithModifier.Length < 1
-                    || (productItem.Product.WeightWithModifier[0] == '0' && productItem.Product.WeightWithModifier[1] == ' '))    // Не выводить строку 0шт
+                    || (productItem.Product.WeightWithModifier[0] == '0' && (productItem.Product.WeightWithModifier.Length == 1 || productItem.Product.WeightWithModifier[1] == ' ')))    // Не выводить строку 0шт
                 {
                     v.lblWeight.SetHidden(true);
                 }

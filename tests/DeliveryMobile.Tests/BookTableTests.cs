@@ -35,6 +35,9 @@ namespace DeliveryMobile.Tests
             var booking = ((JsonObject)app.Server.Services.GetService(typeof(JsonObject)))["Bookings"].AsArray().Single();
             Assert.Equal(("Пётр", "+79161112233", 2), ((string)booking["Name"], (string)booking["Phone"], (int)booking["Person"]));
             Assert.Contains("== MenuActivityGroup ==", app.Send("tap \"OK\""));
+            // leaving with Back lets the form go
+            app.Send("tap \"Забронировать стол\"", "back");
+            Assert.Null(BookTableForm.self);
 
             // no clear text: the date and time dialogs open without the clear button
             screen = app.Device.Run(() => new PopupOrderDateDialog("Отмена", null, at).Show(app.Device.Top));

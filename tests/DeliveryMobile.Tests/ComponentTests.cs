@@ -1,3 +1,5 @@
+using Android.App;
+using Android.Content;
 using Android.Widget;
 using AndroidX.ViewPager.Widget;
 using Xunit;
@@ -21,7 +23,7 @@ namespace DeliveryMobile.Tests
             return list;
         }
 
-        // NewsListAdapter, AddressListAdapter, ActionListAdapter rows from their own layouts
+        // NewsListAdapter, AddressListAdapter, ActionListAdapter, ProductListAdapter rows from their own layouts
         [Fact]
         public void ListAdaptersRenderRows()
         {
@@ -54,6 +56,26 @@ namespace DeliveryMobile.Tests
             actions[0].ImageId = 0;
             s = app.Device.Run(actionAdapter.NotifyDataSetChanged);
             Assert.Contains("lvProduct[0]: lblDate TextView", s);
+
+            // products under a group with no tab host: the dine-in tag, a bare zero weight hidden, a reused row whose sticker isn't cached shows none
+            var pizza = DatabaseHelper.GetProductExListByGroup(DatabaseHelper.GetGroupList().Single(g => g.Code == "pizza").Id, OrderTypeEnum.None);
+            pizza[0].Product.OrderTypeTagList = new List<OrderTypeEnum> { OrderTypeEnum.SelfInside };
+            pizza[1].Product.Weight = 0;
+            pizza[1].Product.MeasureUnit = null;
+            ProductListAdapter productAdapter = null;
+            s = app.Device.Run(() =>
+            {
+                var group = new ActivityGroup();
+                group.LocalActivityManager.StartActivity("list", new Intent(group, typeof(Activity)));
+                productAdapter = new ProductListAdapter(group.LocalActivityManager.GetActivity("list"), pizza);
+                app.Device.Top.SetContentView(new ListView(app.Device.Top) { Id = Resource.Id.lvProduct, Adapter = productAdapter });
+            });
+            Assert.Contains("imgSticker ImageView [bitmap 60x60] | lblName TextView \"Маргарита\"", s);
+            Assert.Contains("lblOrderTypeTag TextView \"В ЗАЛЕ\"", s);
+            Assert.Matches("lblName TextView \"Пепперони\" \\| lblDescription TextView \"[^\"]*\" \\| btnPrice", s);
+            pizza[0].Product.StickerImageId = 99;
+            s = app.Device.Run(productAdapter.NotifyDataSetChanged);
+            Assert.DoesNotContain("imgSticker", s.Split('\n').Single(l => l.StartsWith("lvProduct[0]")));
         }
 
         // ActionPageAdapter pages and OnItemClick, CustomHorizontalScrollView scroll event, TimeChangedListener

@@ -42,6 +42,10 @@ namespace DeliveryMobile.Tests
             Assert.Contains("Скидка 20%", app.Send("tap btnNews"));
             Assert.Contains("Список пуст", app.Send("holditem lvMessage 0", "tap \"Удалить\""));
             Assert.Empty(DatabaseHelper.GetMessageListAsync().Result);
+            // a store that can't be read is told, not shown as an empty list
+            File.Delete(Path.Combine(app.DataDir, "db", "message.json"));
+            File.CreateSymbolicLink(Path.Combine(app.DataDir, "db", "message.json"), Path.Combine(app.DataDir, "none"));
+            Assert.Contains("toast \"Не удалось загрузить уведомления\"", app.Send("back", "tap btnMessage"));
         }
 
         // permission banner; deny hides it and turns promo pushes off on the server; granted in settings: no banner
